@@ -17,7 +17,7 @@ namespace MyHealthHistory {
     private readonly SortedDictionary<int, ClassHealthHistory> healthHistories = new SortedDictionary<int, ClassHealthHistory>();
 
     // ReSharper disable once InconsistentNaming
-    public static double DocVersion;
+    public static double DocVersion = 4.0;
 
     public async Task<string> SaveDocuments(StorageFolder documentFolder) {
       await Task.Delay(100);

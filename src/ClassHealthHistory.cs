@@ -739,7 +739,7 @@ namespace MyHealthHistory
                 //
                 // Get the notes. 
                 //
-                await notes.Load(documentFolder, year, version: 0);
+                await notes.Load(documentFolder, year, fromYear: 0);
             }
             catch (Exception e)
             {
@@ -1464,5 +1464,21 @@ namespace MyHealthHistory
             return -1;
         }
 
+    }
+
+    /// <summary>
+    /// Field positions in an exported record line, in the column order Export writes.
+    /// </summary>
+    public enum ClassHealthHistoryIndex
+    {
+        DateTime = 0,
+        Systolic = 1,
+        Diastolic = 2,
+        Pulse = 3,
+        Weight = 4,
+        Glucose = 5,
+        SpO2 = 6,
+        TempC = 7,
+        Notes = 8
     }
 }

@@ -537,4 +537,13 @@ namespace MyHealthHistory
         }
         #endregion
     }
+
+    /// <summary>
+    /// Field positions in an exported note line "index | text".
+    /// </summary>
+    public enum ClassNote
+    {
+        Index = 0,
+        Note = 1
+    }
 }
