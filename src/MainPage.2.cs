@@ -1,4 +1,6 @@
   using System;
+  using System.IO;
+  using System.Reflection;
   using System.Linq;
   using System.Threading.Tasks;
   using System.Runtime;
@@ -42,7 +44,7 @@
           /// rethrows with that section's name, reaches the outer catch, is shown to the user, and
           /// is thrown again from this async void handler.
           /// </summary>
-          private async void Page_Loaded( object sender, RoutedEventArgs e )
+          private async void Page_Loaded( object _, RoutedEventArgs _new )
           {
               // Every section below reads from settings.Values. Any cast of a stored value that
               // has the wrong type throws and ends up here, except for the dot size and the
@@ -256,10 +258,10 @@
                       if (!DirectoryExists( documentFolder ))
                           break;
 
-                      // The document is checked only after the load. When LoadAllYears returns
+                      // The document is checked only after the load. When LoadDocument returns
                       // true and no document is open, the buttons that need a document are turned
                       // off. When it returns false, they are left as they were.
-                      if (await LoadAllYears() && document == null)
+                      if (await LoadDocument() && document == null)
                           DisableButtons();
 
                       // This runs whether or not a document was loaded. It is skipped only when
@@ -794,6 +796,15 @@
                       await Message( true, "Could not restore the saved plot data line color", Ex.Message );
                   }
                   // #endregion
+
+                  // The release notes are read from a resource embedded in the assembly under this
+                  // exact name.
+                  Assembly assembly = GetType().GetTypeInfo().Assembly;
+                  Stream resource = assembly.GetManifestResourceStream("MyHealthHistory.release-notes.txt");
+                  StreamReader reader = new StreamReader(resource);
+                  plotReleaseNotes.Text = reader.ReadToEnd();
+                  resource.Dispose();
+                  reader.Dispose();
 
                   // Adjust button use conditions based on whether a document exists.
                   UpdateFileButtons();

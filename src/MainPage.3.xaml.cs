@@ -505,29 +505,6 @@ namespace MyHealthHistory
         }
 
         /// <summary>
-        /// Load the document held under the given folder
-        /// </summary>
-        private async Task LoadDocument()
-        {
-            try
-            {
-                ClassHealthHistory? result = await healthHistories.LoadDocument(documentFolder, document);
-                // A null result leaves healthHistory null and returns without refreshing the
-                // views.
-                if ((healthHistory = result) is null) return;
-                // The view refresh is inside the try, so a failure there is reported through the
-                // same message as a load failure.
-                GetRecordsToViewList();
-            }
-            catch (Exception error)
-            {
-                // An error, inform the user
-                await Message(
-                    true, "LoadDocument: Could not load the document[2]", error.Message);
-            }
-        }
-
-        /// <summary>
         /// Create the Diastolic canvas resource
         /// </summary>
         /// <param name="c">Canvas Control</param>

@@ -127,42 +127,6 @@ namespace MyHealthHistory
 
         /*   FOLDER MENU EVENT HANDLERS   */
 
-        private async void Folder_Open(object c, RoutedEventArgs _)
-        {
-            // IsLoading keeps a second click from starting another open while the picker or the
-            // reload is still running.
-            if(IsLoading)
-                return;
-            IsLoading = true;
-
-            try
-            {
-                // The current file is closed before the picker opens, so a cancelled pick still
-                // leaves no document open.
-                await FileClose();
-
-                FolderPicker picker = new FolderPicker();
-
-                picker.ViewMode = PickerViewMode.Thumbnail;
-                picker.SuggestedStartLocation = PickerLocationId.DocumentsLibrary;
-                picker.FileTypeFilter.Add(".mhh");
-
-                documentFolder = await picker.PickSingleFolderAsync();
-
-                // A null result means the user cancelled the picker, and nothing is reloaded.
-                if(documentFolder != null)  // User picked a folder.
-                {
-                    await ResetPlotData();
-                }
-            }
-            catch(Exception excep)
-            {
-                await Message(true, "Could not select the Health History document folder", excep.Message);
-            }
-
-            IsLoading = false;
-        }
-
         private async void Folder_Close(object c, RoutedEventArgs _)
         {
             await FolderClose();
@@ -178,59 +142,6 @@ namespace MyHealthHistory
             // so the next launch does not reopen it.
             settings.Values["documentFolderToken"] = documentFolder = null;
             UpdateFolderButtons();
-        }
-
-        private async void Folder_Rename(object c, RoutedEventArgs _)
-        {
-            if(IsLoading || documentFolder == null)
-                return;
-            IsLoading = true;
-
-            try
-            {
-                string message = "";
-                System.Collections.Generic.IReadOnlyList<IStorageItem> list = await documentFolder.GetItemsAsync();
-
-                if(list != null && list.Count > 0)
-                    message = "\r\n\r\n   ** Any related OneDrive folder with the old name\r\n   ** must be renamed to match.";
-
-                var renameBox = new DialogRename(documentFolder.Name, documentFolder.Name, message)
-                {
-                    Title = "Rename The Health History Document's Folder" + ("    " + versionInfo).PadLeft(760- "Rename The Health History Document's Folder".Length * 7)
-                };
-#pragma warning disable CS4014
-                // The dialog is not awaited here. The loop below polls Result instead.
-                renameBox.ShowAsync();
-#pragma warning restore CS4014
-
-                // Result stays None until the dialog closes, so this waits in 100 ms steps without
-                // blocking the UI thread.
-                while(renameBox.Result == ContentDialogResult.None)
-                    await Task.Delay(100);
-
-                // Anything other than the primary button, such as cancel or close, leaves the
-                // folder as it is and releases the loading flag.
-                if(renameBox.Result != ContentDialogResult.Primary)
-                {
-                    IsLoading = false;
-                    return;
-                }
-
-                // The open file is closed before the rename so that nothing under the folder is
-                // held while its name changes.
-                await FileClose();
-                // If the new name collides with an existing folder, a unique name is generated
-                // rather than failing.
-                await documentFolder.RenameAsync(renameBox.RenameText,
-                                                 NameCollisionOption.GenerateUniqueName);
-
-                ResetPlotData();
-            }
-            catch(Exception excep)
-            {
-                await Message(true, "Could not rename the folder", excep.Message);
-            }
-            IsLoading = false;
         }
 
         private async void Folder_Delete(object c, RoutedEventArgs _)
@@ -251,14 +162,6 @@ namespace MyHealthHistory
         }
 
         /*   POP-UP EVENT HANDLERS   */
-
-        /// <summary>
-        /// Popup/Convert event.  Simply close the pop-up box.
-        /// </summary>
-        private void Popup_ConvertClose(object c, RoutedEventArgs _)
-        {
-            popupConvert.IsOpen = false;
-        }
 
         /// <summary>
         /// Popup.Closed event: redisplay the appbar options.
@@ -302,108 +205,6 @@ namespace MyHealthHistory
             {
                 throw new Exception("Page_Unloaded clean-up failed\r\n" + excep.Message + "\r\n" + excep.StackTrace);
             }
-        }
-
-        private async void Page_Loaded(object _, RoutedEventArgs __)
-        {
-            if(IsLoading)
-                return;
-            IsLoading = true;
-
-            await FileClose();
-
-            // TryGetValue leaves the value null when the setting was never stored, which selects
-            // the defaults below.
-            settings.Values.TryGetValue("xbWeight", out object xen);
-            settings.Values.TryGetValue("xbPulse", out object xep);
-            settings.Values.TryGetValue("xbTempC", out object xet);
-            settings.Values.TryGetValue("xbSpO2", out object xeo);
-
-            // On first run, weight and pulse are shown, temperature and SpO2 are hidden, and these
-            // defaults are saved at once.
-            if(xen == null)
-                settings.Values["xbWeight"] = xbWeight.IsChecked = true;
-            else
-                xbWeight.IsChecked = (bool)xen;
-
-            if(xep == null)
-                settings.Values["xbPulse"] = xbPulse.IsChecked = true;
-            else
-                xbPulse.IsChecked = (bool)xep;
-
-            if(xet == null)
-                settings.Values["xbTempC"] = xbTempC.IsChecked = false;
-            else
-                xbTempC.IsChecked = (bool)xet;
-
-            if(xeo == null)
-                settings.Values["xbSpO2"] = xbSpO2.IsChecked = false;
-            else
-                xbSpO2.IsChecked = (bool)xeo;
-
-            // Panel visibility is set here directly because restoring IsChecked from settings is
-            // not relied on to raise the checked handlers.
-            panelDistributionWeight.Visibility = ((bool) xbWeight.IsChecked) ? Visibility.Visible : Visibility.Collapsed;
-            panelWeight.Visibility = ((bool) xbWeight.IsChecked) ? Visibility.Visible : Visibility.Collapsed;
-            editWeight.Visibility = ((bool) xbWeight.IsChecked) ? Visibility.Visible : Visibility.Collapsed;
-            addWeight.Visibility = ((bool) xbWeight.IsChecked) ? Visibility.Visible : Visibility.Collapsed;
-
-            panelDistributionTempC.Visibility = ((bool) xbTempC.IsChecked) ? Visibility.Visible : Visibility.Collapsed;
-            panelTempC.Visibility = ((bool) xbTempC.IsChecked) ? Visibility.Visible : Visibility.Collapsed;
-            editTempC.Visibility = ((bool) xbTempC.IsChecked) ? Visibility.Visible : Visibility.Collapsed;
-            addTempC.Visibility = ((bool) xbTempC.IsChecked) ? Visibility.Visible : Visibility.Collapsed;
-
-            panelDistributionPulse.Visibility = ((bool) xbPulse.IsChecked) ? Visibility.Visible : Visibility.Collapsed;
-            panelPulse.Visibility = ((bool) xbPulse.IsChecked) ? Visibility.Visible : Visibility.Collapsed;
-            editPulse.Visibility = ((bool) xbPulse.IsChecked) ? Visibility.Visible : Visibility.Collapsed;
-            addPulse.Visibility = ((bool) xbPulse.IsChecked) ? Visibility.Visible : Visibility.Collapsed;
-
-            panelDistributionSpO2.Visibility = ((bool) xbSpO2.IsChecked) ? Visibility.Visible : Visibility.Collapsed;
-            panelSpO2.Visibility = ((bool) xbSpO2.IsChecked) ? Visibility.Visible : Visibility.Collapsed;
-            editSpO2.Visibility = ((bool) xbSpO2.IsChecked) ? Visibility.Visible : Visibility.Collapsed;
-            addSpO2.Visibility = ((bool) xbSpO2.IsChecked) ? Visibility.Visible : Visibility.Collapsed;
-
-            #region Handle configuration error which we would like not to do
-            try
-            {
-                // The diastolic canvas serves as the reference canvas, and its current height sets
-                // the running window.
-                plotCanvas = plotDiastolic;
-                ClassCanvas.RunningWindow = plotCanvas.ActualHeight;
-
-                InitializePlots();
-                UpdateFolderButtons();
-                InitializeComboBoxes();
-
-                // The release notes are read from a resource embedded in the assembly under this
-                // exact name.
-                Assembly assembly = GetType().GetTypeInfo().Assembly;
-                Stream resource = assembly.GetManifestResourceStream("MyHealthHistory.release-notes.txt");
-                StreamReader reader = new StreamReader(resource);
-                plotReleaseNotes.Text = reader.ReadToEnd();
-                resource.Dispose();
-                reader.Dispose();
-            }
-            catch(Exception ex)
-            {
-                await Message(false,
-                    "INITIALIZATION FAILED",
-                    "\r\n     " + ex.Message + "\t\r\n" + ex.StackTrace +
-                    "\r\n\r\n     The App will now close.");
-
-                // Exit is attempted after the message, and any failure from it is ignored so the
-                // handler can still finish.
-                try
-                {
-                    CoreApplication.Exit();
-                }
-                catch
-                {
-                }
-            }
-            #endregion
-
-            IsLoading = false;
         }
 
         /// <summary>
@@ -551,38 +352,6 @@ namespace MyHealthHistory
         }
 
         /// <summary>
-        /// Item/Add popup NOTE ADD button event handler.
-        /// </summary>
-        private async void ItemAdd_NoteAdd(object c, RoutedEventArgs _)
-        {
-            if(IsLoading)
-                return;
-            IsLoading = true;
-
-            string important = itemAddNoteText.Text.Trim();
-            List<int> originalIndexes = (List<int>) itemAddNoteText.Tag;
-            // With no notes attached this is 0; otherwise it is one past the first attached index.
-            // For example, the list [4] gives 5.
-            int originalIndex = originalIndexes == null || originalIndexes.Count == 0 ? 0 : originalIndexes[0] + 1;
-
-            // Blank or whitespace note text is never stored.
-            if(!string.IsNullOrWhiteSpace(important))
-            {
-                if(originalIndexes == null)
-                    originalIndexes = new List<int>();
-
-                // AddAtEnd returns the index of the new note, and that index is recorded against
-                // this item.
-                originalIndexes.Add(notes.AddAtEnd(important));
-                itemAddNoteText.Tag = originalIndexes;
-                itemAddNoteText.Text = originalIndexes.Count.ToString() + original(originalIndex) + ",\r\n" + notes.Get(originalIndex);
-                ItemAdd_DataChanged(c, null);
-            }
-
-            IsLoading = false;
-        }
-
-        /// <summary>
         /// Item/Add popup COMMIT button event handler.
         /// </summary>
         private async void ItemAdd_Commit(object _, RoutedEventArgs __)
@@ -687,7 +456,7 @@ namespace MyHealthHistory
             {
                 await Message(true,
                               "Could not add the item",
-                              $"The item dated \"{itemEditDatePicker.Date}\" already exists.\r\n\r\n" +
+                              $"The item dated \"{dateTime}\" already exists.\r\n\r\n" +
                               "New items must be at least 1-minute apart.");
             }
 
@@ -784,170 +553,6 @@ namespace MyHealthHistory
         private async void ItemEdit_NoteSelect(object c, RoutedEventArgs _)
         {
             await SelectNote(true);
-        }
-
-        /// <summary>
-        /// Item/Edit popup NoteEdit button event handler.
-        /// </summary>
-        private async void ItemEdit_NoteEdit(object c, RoutedEventArgs _)
-        {
-            if(IsLoading)
-                return;
-            IsLoading = true;
-
-            // When the note box is empty, a hint text is offered for editing instead of an empty
-            // string.
-            string onlyList = "", numberedList = "", textToEdit = itemEditNoteText.Text.ToString() == "" ?
-                "Click this button after selecting or entering text to edit or enhance.\r\n\r\n" :
-                itemEditNoteText.Text.ToString();
-
-            if(((List<int>) itemEditNoteText.Tag) != null && ((List<int>) itemEditNoteText.Tag).Count > 0)
-            {
-                List<int> indexes = (List<int>) itemEditNoteText.Tag;
-
-                foreach(int index in indexes)
-                {
-                    numberedList += index.ToString() + original(index) + ",\r\n" + notes.Get(index) + "\r\n\r\n";
-                    onlyList += notes.Get(index) + "\r\n\r\n";
-                }
-
-                // The last two characters are removed, dropping one of the trailing line breaks
-                // after the final entry.
-                numberedList = numberedList.Substring(0, numberedList.Length - 2);
-                onlyList = onlyList.Substring(0, onlyList.Length - 2);
-                textToEdit = itemEditNoteText.Text.ToString();
-            }
-
-            noteEdit.Title = "Edit" + ("m" + versionInfo).PadLeft(63);
-            noteEdit.NoteIndex.Text = notes.Count().ToString();
-            noteEdit.NoteList.Text = numberedList;
-
-            // With no attached notes, an italic placeholder replaces the list and the editable box
-            // gets its default text.
-            if(noteEdit.NoteList.Text == "")
-            {
-                noteEdit.NoteList.Text = "Notes List\r\n\r\n";
-                noteEdit.NoteList.FontStyle = FontStyle.Italic;
-                noteEdit.TextEditable.Text = noteEdit.NoteTextDefault;
-            }
-            else
-            {
-                noteEdit.TextEditable.Text = onlyList;
-                noteEdit.NoteList.FontStyle = FontStyle.Normal;
-            }
-
-            noteEdit.TextSelect.Text = noteEdit.TextNew.Text = textToEdit;
-            noteEdit.ShowAsync();
-
-            // The dialog's Result is polled in 100 ms steps until it closes.
-            while(noteEdit.Result == ContentDialogResult.None)
-                await Task.Delay(100);
-
-            if(noteEdit.Result == ContentDialogResult.Primary)
-            {
-                // Actually "Update" text button:
-                if(noteEdit.NoteListIndex >= noteEdit.NoteList.Text.Length)
-                    await Message(true, "Cannot edit note item", $"Select a valid note number.");
-                else
-                {
-                    // What's to update?
-                    bool textFieldsChanged = noteEdit.OriginalText.Trim() != noteEdit.TextNew.Text.Trim() ||
-                                             noteEdit.NoteBoxDefault != noteEdit.TextEditable.Text.Trim();
-
-                    // Text left equal to the box default never counts as a change, even if the
-                    // other comparison differed.
-                    if(noteEdit.NoteBoxDefault == noteEdit.TextEditable.Text.Trim())
-                        textFieldsChanged = false;
-
-                    if(!textFieldsChanged)
-                    {
-                        await Message(true, "Cannot update note", $"Neither the note nor the editable text has been modified.");
-                    }
-                    else
-                    {
-                        // Update one option or the other... logic ensures a single change.
-                        if(noteEdit.OriginalText.Trim() != noteEdit.TextNew.Text.Trim())
-                        {
-                            string fileNote = notes.Get(noteEdit.NoteListIndex);
-                            // The replacement affects every occurrence of the original text within
-                            // the stored note.
-                            fileNote = fileNote.Replace(noteEdit.OriginalText.Trim(), noteEdit.TextNew.Text.Trim());
-                            noteEdit.TextSelect.Text = noteEdit.TextNew.Text;
-                            notes.Update(noteEdit.NoteListIndex, fileNote);
-                        }
-                        else
-                        {
-                            string fileNote = notes.Get(noteEdit.NoteListIndex);
-                            fileNote = fileNote.Replace(noteEdit.NoteBoxDefault, noteEdit.TextEditable.Text.Trim());
-                            noteEdit.TextSelect.Text = noteEdit.TextEditable.Text.Trim();
-                            notes.Update(noteEdit.NoteListIndex, fileNote);
-                        }
-
-                        // The notes are written to disk at once only when the dialog asks for it.
-                        if(noteEdit.SaveOnUpdate == true)
-                            await notes.SaveDocuments(documentFolder);
-                    }
-                }
-            }
-            // Actually "Delete" text button:
-            else if(noteEdit.Result == ContentDialogResult.Secondary)
-            {
-                if(noteEdit.NoteListIndex >= noteEdit.NoteList.Text.Length)
-                    await Message(true, "Cannot remove note item", $"Select a valid note number.");
-                else
-                {
-                    string fileNote = notes.Get(noteEdit.NoteListIndex);
-                    string[] noteCsvFields = fileNote.Split(',');
-
-                    if(noteEdit.RemoveKeepCheckBox.IsChecked == true)
-                    {
-                        noteEdit.TextSelect.Text = noteEdit.TextNew.Text = noteCsvFields[1];
-                        itemAddNoteText.Text = itemEditNoteText.Text = noteCsvFields[1];
-                        itemAddNoteText.Tag = itemEditNoteText.Tag = new List<int> { (int) noteCsvFields[0][0] };
-                        ItemAdd_DataChanged(c, null);
-                    }
-                    else
-                    {
-                        noteEdit.TextSelect.Text = "";
-                        itemAddNoteText.Text = itemEditNoteText.Text = "";
-                        itemAddNoteText.Tag = itemEditNoteText.Tag = new List<int>();
-                        ItemAdd_DataChanged(c, null);
-                    }
-
-                    // Remove the note by setting it to blank:
-                    notes.Update(noteEdit.NoteListIndex, "");
-
-                    if(noteEdit.SaveOnUpdate == true)
-                        await notes.SaveDocuments(documentFolder);
-                }
-            }
-
-            IsLoading = false;
-        }
-
-        /// <summary>
-        /// Item/Edit popup NOTE ADD button event handler.
-        /// </summary>
-        private async void ItemEdit_NoteAdd(object c, RoutedEventArgs _)
-        {
-            if(IsLoading)
-                return;
-            IsLoading = true;
-
-            string important = itemEditNoteText.Text.Trim();
-            List<int> noteIndexes = (List<int>) itemEditNoteText.Tag;
-            // This is 0 when no notes are attached; otherwise it is one past the first attached
-            // index.
-            int noteIndex = noteIndexes == null || noteIndexes.Count == 0 ? 0 : noteIndexes[0] + 1;
-
-            if(noteIndexes == null)
-                noteIndexes = new List<int>();
-
-            noteIndexes.Add(notes.AddAtEnd(important));
-            itemEditNoteText.Tag = noteIndexes;
-            itemEditNoteText.Text = noteIndexes.Count.ToString() + original(noteIndex) + ",\r\n" + notes.Get(noteIndex);
-
-            IsLoading = false;
         }
 
         /// <summary>
@@ -1064,12 +669,12 @@ namespace MyHealthHistory
                 popupItemEdit.IsOpen = false;
                 itemEditEnabled.Background = brushGray;
                 await Task.Delay(20);
+                ClassHealthHistoryItem item = healthHistories.Get(itemEditDatePicker.Date);
                 // The removal is keyed by the date shown in the edit popup, not by the slider
                 // index.
                 healthHistories.Remove(itemEditDatePicker.Date);
                 await healthHistories.SaveDocuments(documentFolder);
 
-                ClassHealthHistoryItem item = healthHistories.Get(itemEditDatePicker.Date);
                 healthItems.Remove(item);
 
                 // The record count is refreshed before both sliders recompute their ranges.
@@ -1114,84 +719,6 @@ namespace MyHealthHistory
             popupItemEdit.IsOpen = false;
         }
 
-        /// <summary>
-        /// Event handler for removing notes from the ADD and EDIT pop-ups
-        /// </summary>
-        private async void Item_NoteDelete(object c, RoutedEventArgs _)
-        {
-            if(IsLoading)
-                return;
-            IsLoading = true;
-
-            string onlyList = "";
-            List<int> indexes = null;
-
-            try
-            {
-                // A Tag of "A" marks the button in the add popup, and any other tag marks the edit
-                // popup.
-                if(c is AppBarButton ab)
-                {
-                    if(ab.Tag.ToString() == "A")
-                        indexes = (List<int>) itemAddNoteText.Tag;
-                    else
-                        indexes = (List<int>) itemEditNoteText.Tag;
-                }
-
-                // With no attached indexes, the note text was typed or modified rather than
-                // selected, so there is nothing to delete.
-                if(indexes?.Count > 0)
-                {
-                    foreach(int index in indexes)
-                        onlyList += "\r\n" + original(index) + ",\r\n" + notes.Get(index);
-                }
-                else
-                {
-                    await Message(true, "Cannot delete note item",
-                        "The current note is of modified text.\r\n" +
-                        "Please select a note and then \'OK\' to delete.");
-
-                    IsLoading = false;                    
-                    return;
-                }
-            }
-            catch(Exception excep)
-            {
-                await Message(true, "Cannot delete note item", excep.Message);
-
-                IsLoading = false;
-                return;
-            }
-
-            if(!await MessageYesNo("Are you sure?", "Really delete this note and text?\r\n\r\n" + onlyList))
-            {
-                IsLoading = false;
-                return;
-            }
-
-            // Remove the note by setting it to blank:
-            notes.Update(indexes[0], "");
-
-            // This cast requires the sender to be a Button, which the AppBarButton check above
-            // satisfies.
-            if(((Button)c).Tag.ToString() == "A")
-            {
-                itemAddNoteText.Tag = null;
-                itemAddNoteText.Text = "";
-                ItemAdd_DataChanged(c, null);
-            }
-            else
-            {
-                itemEditNoteText.Tag = null;
-                itemEditNoteText.Text = "";
-                // In the edit popup, the item is marked changed and Save is enabled so that the
-                // cleared note gets written.
-                editItem.IsModified = true;
-                fileSave.IsEnabled = true;
-            }
-            IsLoading = false;
-        }
-
         private void ItemEdit_NoteClear(object c, RoutedEventArgs _)
         {
             // The Tag is reset to an empty list rather than null, so the item commits with no
@@ -1205,90 +732,6 @@ namespace MyHealthHistory
             }
 
             ItemAdd_DataChanged(c, null);
-        }
-
-        /// <summary>
-        /// Event handler for the Item Edit flyout button that imports the notes of another notes document.
-        /// </summary>
-        private async void Item_ImportNotes(object c, RoutedEventArgs _)
-        {
-            if(IsLoading)
-                return;
-            IsLoading = true;
-
-            ClassNotes importNotes = new ClassNotes();
-
-            FileOpenPicker fileOpenPicker = new FileOpenPicker();
-            fileOpenPicker.ViewMode = PickerViewMode.List;
-            fileOpenPicker.FileTypeFilter.Add(ClassNotes.noteType);
-            fileOpenPicker.SuggestedStartLocation = PickerLocationId.DocumentsLibrary;
-            StorageFile notesFile = await fileOpenPicker.PickSingleFileAsync();
-
-            // The previous token is kept so that it can be restored if the pick is cancelled or
-            // the import fails.
-            string previousToken = settings.Values["notesFileToken"] == null ? "" : (string) settings.Values["notesFileToken"];
-
-            if(notesFile == null)
-            {
-                settings.Values["notesFileToken"] = previousToken;
-                IsLoading = false;
-                return;
-            }
-
-            try
-            {
-                await importNotes.Convert(notesFile.Path);
-
-                // New notes are appended starting at the current count, so the existing indexes
-                // never move.
-                int addCount = notes.Count();
-
-                for(int i = 0; i < healthItems.Count; ++i)
-                {
-                    ClassHealthHistoryItem item = healthItems[i];
-                    List<int> itemNotes = item.NoteIndexes();
-                    List<int> replacements = new List<int>();
-
-                    for(int j = 0; j < itemNotes.Count; ++j)
-                    {
-                        string note = importNotes.Get(itemNotes[j]);
-
-                        // Imported notes whose text already exists reuse the existing index
-                        // instead of being stored twice.
-                        if(notes.Contains(note))
-                        {
-                            replacements.Add(notes.GetIndex(note));
-                            item.IsModified = true;
-                        }
-                        else
-                        {
-                            // Each note not yet present takes the next free index, which then
-                            // advances by one.
-                            replacements.Add(addCount);
-                            notes.Update(addCount, note);
-                            ++addCount;
-                            item.IsModified = true;
-                        }
-                    }
-
-                    // The item's note indexes are replaced with ones that point into this
-                    // document's notes.
-                    item.NoteIndexes(replacements);
-                }
-
-                await notes.SaveDocuments(documentFolder);
-                // The file's access token is stored so that the imported notes file can be reached
-                // again later.
-                settings.Values["notesFileToken"] = StorageApplicationPermissions.FutureAccessList.Add(notesFile);
-                AppBar_ShowItemEdit(c, null);
-            }
-            catch(Exception excep)
-            {
-                await Message(true, "Could not import the health history notes", excep.Message);
-                settings.Values["notesFileToken"] = previousToken;
-            }
-
-            IsLoading = false;
         }
     }
 }

@@ -201,7 +201,7 @@ namespace MyHealthHistory
 
                         // The notes import is started without being awaited, so
                         // GetRecordsToViewList can run before the notes have been read.
-                        Item_ImportNotes(sender, e);
+                        ItemEditAddCommentNoteMenu_Click(sender, e);
 
                         GetRecordsToViewList();
                     }
@@ -240,11 +240,12 @@ namespace MyHealthHistory
 
                         healthHistories.CloseDocuments();
 
-                        // ShouldConvert runs before LoadDocument so that the chosen file can be
+                        // ConvertFiles runs before LoadDocument so that the chosen file can be
                         // brought into the current format before it is read.
-                        await ShouldConvert();
+                        await ConvertFiles();
 
-                        await LoadDocument();
+                        healthHistory = await healthHistories.LoadDocument(documentFolder, document);
+                        GetRecordsToViewList();
 
                         foreach (ClassHealthHistoryItem healthHistoryItem in healthHistory.GetItems())
                         {

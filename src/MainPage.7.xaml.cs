@@ -38,7 +38,7 @@ namespace MyHealthHistory
 				this.UpdateFolderButtons();
 				// Buttons and plots are redrawn only when every year loads, but the title is
 				// always refreshed so it matches the newly picked folder.
-				if (await this.LoadAllYears())
+				if (await this.LoadDocument())
 				{
 					this.UpdateFolderButtons();
 					this.UpdateFileButtons();

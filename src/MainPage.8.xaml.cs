@@ -14,11 +14,9 @@ using MyHealthHistory;
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
-using Virtuosity.Uwp.Utilities;
 using System.Collections.Generic;
 using Windows.ApplicationModel.DataTransfer;
 using Windows.ApplicationModel;
-using Virtuosity.Uwp.Controls;
 using Windows.Storage;
 using Windows.UI;
 

@@ -103,7 +103,7 @@ namespace MyHealthHistory
 			// such files exist.
 			this.healthHistory = healthHistory;
 			UpdatePlotSlider();
-			await ShouldConvert();
+			await ConvertFiles();
 			if(healthHistories.Converted) {
 				try {
 					await FileSave();

@@ -120,7 +120,7 @@ namespace MyHealthHistory
 
             popupItemAdd.IsOpen  = false; // Item add and Item edit are not displayed at the same time
 
-            MaxWidth = healthHistory.ItemCount();
+            itemEditSlider.Maximum = healthHistory.ItemCount();
             appBarShowItemEdit.IsEnabled = false;
             // Opposite of the add form: edit is disabled while open, and add stays available so
             // the user can switch forms.
@@ -327,7 +327,7 @@ namespace MyHealthHistory
                                 break;
                             case "bnColorRunningAverage":
                                 colorRunningAverage  = color;
-                                settings.Values["colorRunningAvg"]     = colorRunningAverage.ToString();
+                                settings.Values["colorRunningAverage"] = colorRunningAverage.ToString();
                                 break;
                             case "bnColorSweetZone":
                                 colorSweetZone       = color;
@@ -395,7 +395,7 @@ namespace MyHealthHistory
                     $"\r\n    Model: {deviceInfo.Model}" +
                     $"\r\n    Manufacturer: {deviceInfo.OemName}";
 
-            _= Message(true, "My Health History for " + documentFolder.Path.Replace("ms-appdata:///local",""), aboutText + info);
+            await Message(true, "My Health History for " + documentFolder.Path.Replace("ms-appdata:///local",""), aboutText + info);
             }
 
         private void AppBar_Help(object c, RoutedEventArgs _)
@@ -530,7 +530,7 @@ namespace MyHealthHistory
                     }
                 else if(selectedCanvasControl == plotGlucose)
                     {
-                    settings.Values["xmbGlucose"]    = xbmGlucose = flag;
+                    settings.Values["xbmGlucose"]    = xbmGlucose = flag;
                     RedrawDistribution();
                     RedrawPlot();
                     }

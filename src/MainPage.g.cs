@@ -463,17 +463,5 @@ namespace MyHealthHistory
             this.helpTopics.Items.Add("Statistical data distribution plot");
             this.helpTopics.Items.Add("The data graphical plot");
         }
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Windows.UI.Xaml.Build.Tasks"," 10.0.18362.1")]
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-                return;
-
-            _contentLoaded = true;
-            global::System.Uri resourceLocator = new global::System.Uri("ms-appx:///MainPage.xaml");
-            global::Windows.UI.Xaml.Application.LoadComponent(this, resourceLocator, global::Windows.UI.Xaml.Controls.Primitives.ComponentResourceLocation.Application);
-        }
     }
 }

@@ -18,12 +18,51 @@ using Windows.UI.Xaml.Media.Animation;
 using Windows.System.Threading;
 using Windows.System;
 using Microsoft.AppCenter.Crashes;
+using Microsoft.Graphics.Canvas.UI.Xaml;
 using System.Runtime.InteropServices.ComTypes;
 
 namespace MyHealthHistory
 {
     public sealed partial class MainPage : Page
     {
+        private readonly List<ClassHealthHistoryItem> healthItems;
+        private readonly ClassHealthHistories healthHistories;
+        private readonly SolidColorBrush brushLightGreen, brushLightGray, brushTomato, brushYellow, brushBlack, brushWhite, brushGray;
+        private readonly DispatcherTimer timerItemAdd;
+        private Color colorBackground, colorYears, colorSweetZone, colorRunningAverage, colorAverage, colorLabels, colorGrid, colorData;
+        private bool initializeComponents;
+        private bool IsLoading;
+        private int zminDiastolic, zmaxDiastolic, zminSystolic, zmaxSystolic, zminGlucose, zmaxGlucose;
+        private int zminWeight, zmaxWeight, zminPulse, zmaxPulse, zminSpO2, zmaxSpO2;
+        private float zminTempC, zmaxTempC;
+        private bool szxDiastolic, szxSystolic, szxGlucose, szxWeight, szxPulse, szxTempC, szxSpO2;
+        private bool xbmDiastolic, xbmSystolic, xbmGlucose, xbmWeight, xbmPulse, xbmTempC, xbmSpO2;
+        private readonly int runLength;
+        private int runningAvgLength;
+        private int recordsToView;
+        private readonly double[] rAvg;
+        private string folderID;
+        private readonly List<string> TrackedMessages;
+        private readonly object redrawBusy;
+        private readonly ApplicationDataContainer settings;
+        internal static MainPage mainPage;
+        private StorageFolder documentFolder;
+        private StorageFile document;
+        private ClassHealthHistory healthHistory;
+        private ClassHealthHistoryItem editItem;
+        private int allRecords;
+        private bool busyCommitCheck;
+        private bool itemEditSliderBusy;
+        private double headerH;
+        private CanvasControl selectedCanvasControl;
+        private int tmDiastolic, bmDiastolic, tmSystolic, bmSystolic, tmGlucose, bmGlucose;
+        private int tmWeight, bmWeight, tmPulse, bmPulse, tmSpO2, bmSpO2;
+        private float tmTempC, bmTempC;
+        private bool canvasCreated, canvasDistributionCreated;
+        private ClassCanvas canvasDiastolic, canvasSystolic, canvasGlucose, canvasWeight, canvasPulse, canvasTempC, canvasSpO2;
+        private ClassCanvas canvasDistributionDiastolic, canvasDistributionSystolic, canvasDistributionGlucose,
+            canvasDistributionWeight, canvasDistributionPulse, canvasDistributionTempC, canvasDistributionSpO2;
+
         public MainPage()
         {
             healthItems = new List<ClassHealthHistoryItem>();
@@ -133,147 +172,6 @@ namespace MyHealthHistory
             foreach (StorageFile storageFile in (IEnumerable<StorageFile>)files)
                 await storageFile.CopyAsync((IStorageFolder)dstFolder, storageFile.Name, NameCollisionOption.ReplaceExisting);
         }
-        async private Task<string> GetYearsToConvert(StorageFolder folder)
-        {
-            // A missing folder returns null, and ShouldConvert treats that the same as "nothing to
-            // convert".
-            if (!DirectoryExists(folder))
-                return null;
-            try
-            {
-                // documentFolder is recorded here before any listing. LoadAllYears and
-                // CreateVersion3BackupFolder work on the last folder inspected.
-                documentFolder = folder;
-                IReadOnlyList<StorageFolder> storageFolderList = await folder.GetFoldersAsync();
-                IReadOnlyList<StorageFile> storageFileList = await folder.GetFilesAsync();
-                string years = string.Empty;
-                foreach (IStorageItem storageItem in (IEnumerable<StorageFolder>)storageFolderList)
-                {
-                    int result;
-                    // Only folders named with a four-digit year from 2000 to 2999 count as year
-                    // data. Names such as "Version-3 Backup" or "1999" are skipped.
-                    if (int.TryParse(storageItem.Name, out result) && result >= 2000 && result < 3000)
-                        years = years + (string.IsNullOrEmpty(years) ? string.Empty : "\r\n") + storageItem.Name;
-                }
-                // Year folders take priority. Plain files with year names are only reported when
-                // no year folder exists, and both kinds are never mixed.
-                if (!string.IsNullOrEmpty(years))
-                    return years;
-                foreach (IStorageItem storageItem in (IEnumerable<StorageFile>)storageFileList)
-                {
-                    int result;
-                    if (int.TryParse(storageItem.Name, out result) && result >= 2000 && result < 3000)
-                        years = years + (string.IsNullOrEmpty(years) ? string.Empty : "\r\n") + storageItem.Name;
-                }
-                if (!string.IsNullOrEmpty(years))
-                    return years;
-            }
-            catch (Exception ex)
-            {
-                // Any failure while listing is rethrown as a message that carries the folder path.
-                // A null return means no year data, not an error.
-                throw new Exception(string.Format("Could not inspect the document folder: {0}\r\nfrom: '{1}'.", (object)ex.Message, (object)folder.Path));
-            }
-            return null;
-        }
-        async private Task<bool> LoadAllYears()
-        {
-            IsLoading = true;
-            if (!loadedAllYears)
-            {
-                healthHistories = new ClassHealthHistories();
-                cbYearTo.Items.Clear();
-                cbYearFrom.Items.Clear();
-                // A new lock object is created on each reload, so any code still holding the old
-                // one no longer excludes the new work.
-                redrawBusy = new object();
-                cbHdrZone.Items.Clear();
-                cbRecordsToView.Items.Clear();
-                cbRecordsToView.Items.Add("Last 30 days");
-                // The stored view choice is reset to 30 days on every full reload, whatever the
-                // user picked before.
-                settings.Values["RecordsToView"] = (object)"Last 30 days";
-                cbRecordsToView.Items.Add((object)"Last 60 days");
-                cbRecordsToView.Items.Add("Last 90 days");
-                cbRecordsToView.Items.Add((object)"Last 6 months");
-                cbRecordsToView.Items.Add((object)"Last year");
-                cbRecordsToView.Items.Add((object)"All records");
-                IReadOnlyList<StorageFolder> storageFolderList = await documentFolder.GetFoldersAsync();
-                int num = 100;
-                foreach (StorageFolder storageFolder in (IEnumerable<StorageFolder>)storageFolderList)
-                {
-                    try
-                    {
-                        if (DirectoryExists(storageFolder))
-                        {
-                            int result;
-                            if (int.TryParse(storageFolder.Name, out result) && result >= 2000 && result < 3000)
-                            {
-                                // The new history is passed healthHistories by ref, and the loop
-                                // below later reads it back through GetHealthHistory. That
-                                // suggests the constructor registers itself in the collection.
-                                healthHistory = new ClassHealthHistory(result, ref healthHistories);
-                                healthHistory.Notes.LoadNotes(storageFolder);
-                                // The notes are loaded first and then written back to Notes.txt as
-                                // Unicode lines. This rewrites the file in place, and OpenIfExists
-                                // keeps the same file rather than making a new one.
-                                if (await NotesExists(storageFolder))
-                                {
-                                    StorageFile storageFile = await storageFolder.CreateFileAsync("Notes.txt", CreationCollisionOption.OpenIfExists);
-                                    await FileIO.WriteLinesAsync((IStorageFile)storageFile, (IEnumerable<string>)healthHistory.Notes.UnicodeNotes);
-                                }
-                                // Each accepted year folder gets its own number, counting up from
-                                // 100 in the order GetFoldersAsync returns the folders.
-                                await LoadYearAsync(storageFolder, num++, result);
-                                healthItems.AddRange((IEnumerable<ClassHealthHistoryItem>)healthHistory);
-                            }
-                        }
-                    }
-                    catch (Exception ex)
-                    {
-                        // This rethrow stops the whole load at the first failing year folder. It
-                        // keeps the folder name but drops the original stack trace.
-                        throw new Exception(string.Format("Could not analyze files in storage folder '{0}':\r\n{1}", (object)storageFolder.Name, (object)ex.Message));
-                    }
-                }
-                foreach (object yearObject in healthHistories.Years)
-                {
-                    object item = yearObject;
-                    healthHistory = healthHistories.GetHealthHistory((int)item);
-                    healthHistories.HealthHistoriesByDate.Add(healthHistory);
-                    cbYearFrom.Items.Add(item);
-                    cbYearTo.Items.Add(item);
-                    cbHdrZone.Items.Add(item);
-                }
-                // Years are added in the order healthHistories.Years gives them, so the list is
-                // sorted afterwards. The code below takes the last entry as the year to show.
-                healthHistories.HealthHistoriesByDate.Sort();
-            }
-            int num1;
-            if (healthHistories.Years.Count == 0)
-            {
-                num1 = 0;
-            }
-            else
-            {
-                // Only on the first load is the newest year selected. Later calls keep whatever
-                // year and history the user is already viewing.
-                if (!loadedAllYears)
-                    healthHistory = healthHistories.HealthHistoriesByDate[healthHistories.HealthHistoriesByDate.Count - 1];
-                if (!loadedAllYears)
-                    year = healthHistory.Year;
-                num1 = 1;
-            }
-            // Set even when no year folder was found, so later calls skip the rescan and reuse the
-            // histories already built. The backup, zone settings and condition parsing run on
-            // every call, not only the first.
-            loadedAllYears = true;
-            await CreateVersion3BackupFolder();
-            await InitializeZonesBackgroundSettings();
-            await ParseConditions();
-            IsLoading = false;
-            return num1 != 0;
-        }
         private async Task CreateVersion3BackupFolder()
         {
             if (!DirectoryExists(documentFolder))
@@ -293,33 +191,6 @@ namespace MyHealthHistory
                     "\r\nfrom: '" + documentFolder.Path + "'.to: '" + documentFolder.Path + "\\Version-3 Backup'"));
             }
         }
-        async private Task ShouldConvert()
-        {
-            try
-            {
-                string yearsToConvert = await GetYearsToConvert(documentFolder);
-                if (!string.IsNullOrEmpty(yearsToConvert))
-                {
-                    await new MessageDialog("Version 3 folders to convert to version 4 include:\r\n" + yearsToConvert).ShowAsync();
-                    // The result of SelectConvert is discarded. Only the wait for the dialog to
-                    // close matters here.
-                    int num = (int)await converttComment.SelectConvert();
-                }
-                else
-                {
-                    // Loading is cleared before the dialog so the page is not left in the loading
-                    // state while it returns to version 3.
-                    IsLoading = false;
-                    await new MessageDialog("There is no Version 3 data to convert.").ShowAsync();
-                    await ReturnToVersion3();
-                }
-            }
-            catch (Exception ex)
-            {
-                await new MessageDialog(string.Format("Could not analyze '{0}': {1}", (object)documentFolder.Path, (object)ex.Message)).ShowAsync();
-                await ReturnToVersion3();
-            }
-        }
         private void UpdatePlotSlider()
         {
             // The slider ends at the first record of the viewed window. For example, 200 records
@@ -336,10 +207,10 @@ namespace MyHealthHistory
             bool append = false;
             if (edit)
             {
-                if (!string.IsNullOrWhiteSpace(itemEditNoteText.Text) && await AppendOrReplace("Append to or replace the current note"))
+                if (!string.IsNullOrWhiteSpace(itemEditNoteText.Text) && await Append("Append to or replace the current note"))
                     append = true;
             }
-            else if (!string.IsNullOrWhiteSpace(itemAddNoteText.Text) && await AppendOrReplace("Append to or replace the current note"))
+            else if (!string.IsNullOrWhiteSpace(itemAddNoteText.Text) && await Append("Append to or replace the current note"))
             {
                 append = true;
             }

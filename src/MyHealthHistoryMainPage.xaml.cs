@@ -27,8 +27,6 @@ using Windows.Storage.Pickers;
 using Windows.Storage.Provider;
 using Windows.Storage.Search;
 
-using MyHealthHistory.Classes;
-
 namespace MyHealthHistory
 {
     public sealed partial class MainPage : Page
@@ -1004,39 +1002,6 @@ namespace MyHealthHistory
             return true;
         }
 
-        private async Task<bool> MessageYesNo(string title, string text)
-        {
-            ContentDialog dialog = new ContentDialog()
-            {
-                Title = title,
-                Content = text,
-                PrimaryButtonText = "OK",
-                SecondaryButtonText = "Cancel"
-            };
-            ContentDialogResult result = await dialog.ShowAsync();
-            // Any result other than OK counts as no.
-            if (result == ContentDialogResult.Primary)
-            {
-                return true;
-            }
-            return false;
-        }
-        private async Task Message(bool track, string title, string text)
-        {
-            if (track)
-            {
-                // Only tracked messages are sent to App Center Crashes, as a handled error, before
-                // the dialog is shown.
-                Crashes.TrackError(new Exception(title + "\r\n" + text));
-            }
-            ContentDialog dialog = new ContentDialog()
-            {
-                Title = title,
-                Content = text,
-                PrimaryButtonText = "OK"
-            };
-            await dialog.ShowAsync();
-        }
         /// <summary>
         /// A null item clears the editor and disables every action except adding a reading.
         /// </summary>
