@@ -35,6 +35,14 @@ namespace MyHealthHistory.Tests
             return healthHistory;
         }
 
+        /// <summary>
+        /// The seven values of a reading, in the order of the add and edit forms.
+        /// </summary>
+        internal static object[] Values(ClassHealthHistoryItem item)
+        {
+            return new object[] { item.Systolic, item.Diastolic, item.Pulse, item.Weight, item.Glucose, item.TempC, item.SpO2 };
+        }
+
         internal static void AssertSameReadings(ClassHealthHistory expected, ClassHealthHistory actual, bool secondsCleared)
         {
             List<ClassHealthHistoryItem> want = expected.GetItems(), got = actual.GetItems();
@@ -43,8 +51,7 @@ namespace MyHealthHistory.Tests
             {
                 var time = want[i].DateTime;
                 Assert.Equal(secondsCleared ? time.AddSeconds(-time.Second) : time, got[i].DateTime);
-                Assert.Equal(new object[] { want[i].Systolic, want[i].Diastolic, want[i].Pulse, want[i].Weight, want[i].Glucose, want[i].TempC, want[i].SpO2 },
-                             new object[] { got[i].Systolic, got[i].Diastolic, got[i].Pulse, got[i].Weight, got[i].Glucose, got[i].TempC, got[i].SpO2 });
+                Assert.Equal(Values(want[i]), Values(got[i]));
                 Assert.Equal(want[i].NoteIndexes, got[i].NoteIndexes);
                 foreach (int index in want[i].NoteIndexes)
                     Assert.Equal(expected.Notes.GetNote(index), actual.Notes.GetNote(index));
@@ -142,8 +149,7 @@ namespace MyHealthHistory.Tests
             List<ClassHealthHistoryItem> items = loaded.GetItems();
             Assert.Equal(2, items.Count);
             Assert.Equal(new DateTimeOffset(new DateTime(2023, 2, 1, 7, 0, 0)), items[0].DateTime);
-            Assert.Equal(new object[] { 130, 85, 72, 190, 100, 36.8f, 98 },
-                         new object[] { items[0].Systolic, items[0].Diastolic, items[0].Pulse, items[0].Weight, items[0].Glucose, items[0].TempC, items[0].SpO2 });
+            Assert.Equal(new object[] { 130, 85, 72, 190, 100, 36.8f, 98 }, Values(items[0]));
             Assert.Equal(new[] { 1 }, items[0].NoteIndexes);
             Assert.Empty(items[1].NoteIndexes);
             Assert.Equal("Morning walk", loaded.Notes.GetNote(1));
@@ -161,8 +167,7 @@ namespace MyHealthHistory.Tests
             ClassHealthHistory loaded = await new ClassHealthHistories().LoadDocument(folder, await folder.GetFileAsync("2020-Health-History.hhd"));
 
             ClassHealthHistoryItem item = Assert.Single(loaded.GetItems());
-            Assert.Equal(new object[] { 140, 90, 75, 200, 110, -1f, -1 },
-                         new object[] { item.Systolic, item.Diastolic, item.Pulse, item.Weight, item.Glucose, item.TempC, item.SpO2 });
+            Assert.Equal(new object[] { 140, 90, 75, 200, 110, -1f, -1 }, Values(item));
             Assert.Equal(new[] { 3 }, item.NoteIndexes);
         }
 

@@ -67,14 +67,12 @@ namespace MyHealthHistory.Tests
 
             ClassHealthHistory v3 = (await Import(temp, version3, ContentDialogResult.Primary)).GetYear(2024);
             ClassHealthHistoryItem item = Assert.Single(v3.GetItems());
-            Assert.Equal(new object[] { 130, 85, 72, 190, 100, 36.8f, 98 },
-                         new object[] { item.Systolic, item.Diastolic, item.Pulse, item.Weight, item.Glucose, item.TempC, item.SpO2 });
+            Assert.Equal(new object[] { 130, 85, 72, 190, 100, 36.8f, 98 }, HealthHistoriesTests.Values(item));
             Assert.Equal("Morning", v3.Notes.GetNote(Assert.Single(item.NoteIndexes)));
 
             ClassHealthHistory v0 = (await Import(temp, version0, ContentDialogResult.Primary)).GetYear(2023);
             item = Assert.Single(v0.GetItems());
-            Assert.Equal(new object[] { 125, 82, 70, 185, 90, -1f, -1 },
-                         new object[] { item.Systolic, item.Diastolic, item.Pulse, item.Weight, item.Glucose, item.TempC, item.SpO2 });
+            Assert.Equal(new object[] { 125, 82, 70, 185, 90, -1f, -1 }, HealthHistoriesTests.Values(item));
             Assert.Equal("Coffee before", v0.Notes.GetNote(Assert.Single(item.NoteIndexes)));
 
             Assert.Equal(0, (await Import(temp, version3)).ItemCount());
