@@ -121,7 +121,7 @@ namespace MyHealthHistory {
       for (int i = 0; i < bins.Length; i++) {
         var size = bins[i];
         var y = (float)(canvasH - deltaY * size) - 15;
-        var x = (float)(deltaX * i) + marginV;
+        var x = (float)(deltaX * i / (tempC ? 10 : 1)) + marginV;
         cds.DrawLine(x, bottomH, x, y, colorDataLines, 1);
       }
       if (drawAverage) {

@@ -170,8 +170,8 @@ namespace MyHealthHistory
                     // never zero-length or negative here.
                     if (maximumGraph <= minimumGraph) return;
                     // One bin per whole unit, or one per tenth of a degree for Temp-C. Example: 35
-                    // to 40 gives 5 × 10 = 50 bins.
-                    int cases = (int)(maximumGraph - minimumGraph);
+                    // to 40 gives (5 + 1) × 10 = 60 bins.
+                    int cases = (int)(maximumGraph - minimumGraph) + 1;
                     if (type == "Temp-C")
                         cases *= 10;
                     int[] totals = new int[cases];
@@ -400,9 +400,9 @@ namespace MyHealthHistory
                         minimumGraph -= bmSpO2;
                     }
                     if (minimumGraph < 0) minimumGraph = 0;
-                    // Equal bounds pass this test here and produce zero bins.
+                    // Equal bounds pass this test here and produce a single whole-unit bin.
                     if (maximumGraph < minimumGraph) return;
-                    int cases = (int)(maximumGraph - minimumGraph);
+                    int cases = (int)(maximumGraph - minimumGraph) + 1;
                     if (type == "Temp-C")
                         cases *= 10;
                     int[] totals = new int[cases];

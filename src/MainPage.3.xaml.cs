@@ -211,6 +211,7 @@ namespace MyHealthHistory
             plotSlider.Value = 0;
             healthHistories.CloseDocuments();
             healthItems.Clear();
+            allRecords = 0;
             popupItemEdit.IsOpen = false;
             popupItemAdd.IsOpen = false;
 

@@ -497,7 +497,7 @@ namespace MyHealthHistory
         {
             // Setting the plot slider below raises further value-changed events. The busy flag
             // keeps this handler from running again inside itself.
-            if(initializeComponents || itemEditSliderBusy)
+            if(initializeComponents || itemEditSliderBusy || itemEditSlider.Value < 1)
                 return;
             itemEditSliderBusy = true;
 

@@ -44,6 +44,7 @@ namespace MyHealthHistory
 			var files = await documentFolder.GetFilesAsync();
 			ClassHealthHistory healthHistory = null;
 			allRecords = 0;
+			healthHistories.ShouldUpdateToVersion4 = false;
 			var index = 0;
 			var totalFiles = 0;
 			// The first pass counts only ".hhd" files, so the "n of total" progress text has a

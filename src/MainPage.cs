@@ -18,7 +18,7 @@ namespace MyHealthHistory
         private async void AppBar_ShowItemAdd(object c, RoutedEventArgs _)
             {
 
-            if(healthHistory == null)
+            if(healthHistory == null || document == null)
                 {
                 await Message(true, "Could not open the 'Item add' data form", "The Health History document is not open.");
                 return;
@@ -107,7 +107,7 @@ namespace MyHealthHistory
         private async void AppBar_ShowItemEdit(object c, RoutedEventArgs _)
             {
 
-            if(healthHistory == null)
+            if(healthHistory == null || document == null)
                 {
                 await Message(true, "Could not open the 'Item edit' data form", "The Health History document is not open.");
                 return;
@@ -395,7 +395,7 @@ namespace MyHealthHistory
                     $"\r\n    Model: {deviceInfo.Model}" +
                     $"\r\n    Manufacturer: {deviceInfo.OemName}";
 
-            await Message(true, "My Health History for " + documentFolder.Path.Replace("ms-appdata:///local",""), aboutText + info);
+            await Message(true, "My Health History for " + documentFolder?.Path.Replace("ms-appdata:///local",""), aboutText + info);
             }
 
         private void AppBar_Help(object c, RoutedEventArgs _)
@@ -511,8 +511,8 @@ namespace MyHealthHistory
 
         private async void XbPlotMargins_Checked(object c, RoutedEventArgs _)
             {
-            // Margins exist only for pulse, weight, glucose, systolic and diastolic. With the
-            // temperature or SpO2 plot selected, this handler changes nothing.
+            // Margins exist for every plot: pulse, weight, glucose, systolic, diastolic, Temp-C and
+            // SpO2.
             bool flag = xbPlotMargins.IsChecked.Value;
             try
                 {
@@ -543,6 +543,18 @@ namespace MyHealthHistory
                 if(selectedCanvasControl == plotDiastolic)
                     {
                     settings.Values["xbmDiastolic"]  = xbmDiastolic = flag;
+                    RedrawDistribution();
+                    RedrawPlot();
+                    }
+                if(selectedCanvasControl == plotTempC)
+                    {
+                    settings.Values["xbmTempC"]      = xbmTempC = flag;
+                    RedrawDistribution();
+                    RedrawPlot();
+                    }
+                if(selectedCanvasControl == plotSpO2)
+                    {
+                    settings.Values["xbmSpO2"]       = xbmSpO2 = flag;
                     RedrawDistribution();
                     RedrawPlot();
                     }
