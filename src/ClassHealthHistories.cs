@@ -58,14 +58,14 @@ namespace MyHealthHistory {
                 using (var writer = new BinaryWriter(stream)) {
                   // Rename temp-file to document and save file
                   try {
-                    // The temp file is renamed over the existing document before anything is
-                    // written, so if writing fails afterwards the old document is already replaced
-                    // by a partial file.
-                    await documentTemp.RenameAsync(fileName, NameCollisionOption.ReplaceExisting);
                     // The version double is written first; GetDocumentVersion reads this same
                     // leading double back to decide whether a file is current.
                     writer.Write(DocVersion);
                     healthHistoryItems += healthHistory.Save(writer);
+                    writer.Flush();
+                    // The temp file replaces the existing document only once it is fully written,
+                    // so a failed write deletes the temp file and leaves the old document.
+                    await documentTemp.RenameAsync(fileName, NameCollisionOption.ReplaceExisting);
                     healthHistoryYears++;
                   }
                   catch (Exception e) {
@@ -115,9 +115,10 @@ namespace MyHealthHistory {
               using (var writer = new BinaryWriter(stream)) {
                 // Rename temp-file to document and save file
                 try {
-                  await documentTemp.RenameAsync(fileName1, NameCollisionOption.ReplaceExisting);
                   writer.Write(DocVersion);
                   healthHistoryItems += healthHistory.Save(writer);
+                  writer.Flush();
+                  await documentTemp.RenameAsync(fileName1, NameCollisionOption.ReplaceExisting);
                   healthHistoryYears++;
                 }
                 catch (Exception e) {

@@ -790,7 +790,8 @@ namespace MyHealthHistory
 
             try
             {
-                // The document is reopened so that reading starts again at the version double.
+                // The document is reopened so that reading starts again at the version double,
+                // which a version-0 document does not have.
                 using (var stream = await document.OpenReadAsync())
                 using (var reader = new BinaryReader(stream.AsStreamForRead()))
                 {
@@ -799,10 +800,11 @@ namespace MyHealthHistory
                     //
                     ClassHealthHistoryItem item = null;
 
-                    VersionData = reader.ReadDouble();
+                    if (VersionData != 0)
+                        reader.ReadDouble();
 
-                    // Values below 3.0 use the oldest layout, which has no temperature or oxygen
-                    // fields. Values above 4.0, or between 3.0 and 4.0, throw below.
+                    // Version 0 uses the oldest layout, which has no temperature or oxygen
+                    // fields.
                     if (VersionData < 3.0)
                     {
                         //
@@ -1051,11 +1053,11 @@ namespace MyHealthHistory
                 }
 
                 //
-                // This should not happen.
+                // This should not happen. An unknown index is skipped, and the rest are still read.
                 //
                 if (notesIndex < 0 || !Notes.Contains(notesIndex))
                 {
-                    break;
+                    continue;
                 }
 
                 notesIndexList.Add(notesIndex);
@@ -1072,10 +1074,10 @@ namespace MyHealthHistory
                     throw new Exception(string.Format("Expected end-of-record 'EOR' and not '{0}' in record {1}", eor, id));
                 }
             }
-            catch(Exception)
+            catch(EndOfStreamException)
             {
                 //
-                // Don't crash on reading old documents. C# always writes out the EOR, even if the item is a dummy.
+                // Don't crash on reading old documents that end without it. C# always writes out the EOR, even if the item is a dummy.
                 //
             }
 

@@ -88,7 +88,7 @@ namespace MyHealthHistory
                 editTempC.Margin = margin;
 
                 Grid.SetRow(editTempC, row);
-                Grid.SetColumn(editTempC, 5);
+                Grid.SetColumn(editTempC, 6);
                 table.Children.Add(editTempC);
             }
 
@@ -99,7 +99,7 @@ namespace MyHealthHistory
                 editSpO2.Margin = margin;
 
                 Grid.SetRow(editSpO2, row);
-                Grid.SetColumn(editSpO2, 5);
+                Grid.SetColumn(editSpO2, 7);
                 table.Children.Add(editSpO2);
             }
 
@@ -121,7 +121,7 @@ namespace MyHealthHistory
                 editNote.Margin = margin;
 
                 Grid.SetRow(editNote, row);
-                Grid.SetColumn(editNote, 6);
+                Grid.SetColumn(editNote, 8);
                 table.Children.Add(editNote);
             }
         }

@@ -364,8 +364,9 @@ namespace MyHealthHistory
                         if (res != ContentDialogResult.Primary)
                             return -1;
 
-                        // Retry rebuilds the list with the same match text, so it returns here
-                        // until the user closes the dialog or the notes change.
+                        // Retry rebuilds the list without the match text, so every note is
+                        // shown again.
+                        match = "";
                         continue;
                     }
 
@@ -408,7 +409,10 @@ namespace MyHealthHistory
                         // get  the selection and any filter match
                         if (result == ContentDialogResult.Primary)
                         {
-                            // Continue with the selected note
+                            // Continue with the selected note; the preselected item counts
+                            // when none was tapped.
+                            if (selectedNoteIndex < 0 && lView.SelectedIndex > -1)
+                                NoteSelected((ListViewItem)lView.SelectedItem);
                             if (selectedNoteIndex < 0)
                             {
                                 // Note not selected
@@ -426,9 +430,10 @@ namespace MyHealthHistory
                         }
 
 
-                        // Edit the current note content
+                        // Enter in the list hides the dialog and drops it, and returns the
+                        // selected note; the Close button returns -1.
                         if(result == ContentDialogResult.None)
-                            return selectedNoteIndex;
+                            return itemSelectDlg == null ? selectedNoteIndex : -1;
 
                         // Filter by partial match
                         TextBox tBox = new TextBox()        // The filter text

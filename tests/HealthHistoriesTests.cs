@@ -58,11 +58,12 @@ namespace MyHealthHistory.Tests
             }
         }
 
-        private static void WriteDocument(string path, double version, params Action<BinaryWriter>[] records)
+        private static void WriteDocument(string path, double? version, params Action<BinaryWriter>[] records)
         {
             using (var writer = new BinaryWriter(File.Create(path)))
             {
-                writer.Write(version);
+                if (version != null)
+                    writer.Write(version.Value);
                 foreach (var record in records)
                     record(writer);
             }
@@ -161,7 +162,7 @@ namespace MyHealthHistory.Tests
             using var temp = new TempFolder();
             StorageFolder folder = await temp.Open();
             await SaveNote(folder, 2020, 3, "New cuff");
-            WriteDocument(temp.File("2020-Health-History.hhd"), 0.0,
+            WriteDocument(temp.File("2020-Health-History.hhd"), null,
                 w => { w.Write(1); w.Write("2020/01/01 08:00:00"); w.Write(140); w.Write(90); w.Write(75); w.Write(200); w.Write(110); w.Write(3); });
 
             ClassHealthHistory loaded = await new ClassHealthHistories().LoadDocument(folder, await folder.GetFileAsync("2020-Health-History.hhd"));
@@ -169,6 +170,41 @@ namespace MyHealthHistory.Tests
             ClassHealthHistoryItem item = Assert.Single(loaded.GetItems());
             Assert.Equal(new object[] { 140, 90, 75, 200, 110, -1f, -1 }, Values(item));
             Assert.Equal(new[] { 3 }, item.NoteIndexes);
+        }
+
+        private static Action<BinaryWriter> Version4Record(int id, string dateTime, string endOfRecord, params int[] noteIndexes)
+        {
+            return w =>
+            {
+                w.Write(id); w.Write(dateTime); w.Write(120); w.Write(80); w.Write(70); w.Write(180); w.Write(95); w.Write(36.6); w.Write(97);
+                w.Write((byte)noteIndexes.Length);
+                foreach (int index in noteIndexes)
+                    w.Write(index);
+                w.Write(endOfRecord);
+            };
+        }
+
+        [Fact]
+        public async Task LoadDocument_SkipsAnUnknownNoteIndex_AndReportsAMissingEndOfRecord()
+        {
+            using var temp = new TempFolder();
+            StorageFolder folder = await temp.Open();
+            await SaveNote(folder, 2024, 2, "Morning walk");
+            WriteDocument(temp.File("2024-Health-History.hhd"), 4.0,
+                Version4Record(1, "2024/02/01 07:00:00", "EOR", 9, 2),
+                Version4Record(2, "2024/02/02 07:00:00", "EOR"));
+
+            ClassHealthHistory loaded = await new ClassHealthHistories().LoadDocument(folder, await folder.GetFileAsync("2024-Health-History.hhd"));
+
+            Assert.Equal(2, loaded.ItemCount());
+            Assert.Equal(new[] { 2 }, loaded.GetItems()[0].NoteIndexes);
+
+            WriteDocument(temp.File("2024-Health-History.hhd"), 4.0,
+                Version4Record(1, "2024/02/01 07:00:00", "EOX"),
+                Version4Record(2, "2024/02/02 07:00:00", "EOR"));
+            var e = await Assert.ThrowsAsync<Exception>(async () =>
+                await new ClassHealthHistories().LoadDocument(folder, await folder.GetFileAsync("2024-Health-History.hhd")));
+            Assert.Contains("Expected end-of-record 'EOR' and not 'EOX' in record 1", e.Message);
         }
 
         [Fact]

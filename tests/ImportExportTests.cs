@@ -10,8 +10,9 @@ namespace MyHealthHistory.Tests
     /// <summary>
     /// Export and Import of csv-files, as the Documents popup does through ClassHealthHistories.
     /// The conversion question is answered through ContentDialog.NextResult, so these tests share
-    /// one class and run one at a time.
+    /// one collection with the note selector's and run one at a time.
     /// </summary>
+    [Collection("ContentDialog")]
     public class ImportExportTests
     {
         private static async Task<StorageFile> WriteCsv(TempFolder temp, string text)

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using Windows.Storage;
+using Windows.UI.Xaml.Controls;
 using Xunit;
 
 namespace MyHealthHistory.Tests
@@ -9,6 +10,7 @@ namespace MyHealthHistory.Tests
     /// <summary>
     /// A year's notes, as the note popups use them through healthHistory.Notes.
     /// </summary>
+    [Collection("ContentDialog")]
     public class NotesTests
     {
         [Fact]
@@ -38,6 +40,25 @@ namespace MyHealthHistory.Tests
             notes.Delete(index);
             Assert.False(notes.Contains(index));
             Assert.Equal("", notes.GetNote(index));
+        }
+
+        [Fact]
+        public async Task SelectNote_TakesThePreselectedNote_WhenNoneWasTapped()
+        {
+            var notes = new ClassNotes();
+            int index = notes.Add("Flu");
+            notes.Add("Cold");
+            ContentDialog.NextResult = ContentDialogResult.Primary;
+            try
+            {
+                Task<int> selecting = Task.Run(() => notes.SelectNote(2025, edit: true));
+                Assert.Same(selecting, await Task.WhenAny(selecting, Task.Delay(10000)));
+                Assert.Equal(index, await selecting);
+            }
+            finally
+            {
+                ContentDialog.NextResult = ContentDialogResult.None;
+            }
         }
 
         [Fact]
