@@ -826,16 +826,11 @@
               }
               catch (Exception Ex)
               {
-                  // The message is shown first and then thrown again. Because this is an async
-                  // void handler, the rethrow goes to the app's unhandled-exception path.
+                  // The message is shown and tracked, and not thrown again: this is an async void
+                  // handler, where a rethrow would end the app.
                   string s = "Page_Loaded: 'MyHealthHistory' initialization failed.";
 
-                  // Waiting here makes sure the user sees the dialog before the exception is
-                  // rethrown.
                   await Message( true, s, Ex.Message );
-
-                  // Only the message text is kept in the rethrown exception.
-                  throw new Exception( s + "\r\n" + Ex.Message );
               }
         }
     }

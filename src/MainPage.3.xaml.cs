@@ -111,8 +111,10 @@ namespace MyHealthHistory
             }
 
             // The token from the future access list lets the app reopen this file on a later start
-            // without asking the user again; it is stored in settings just below.
-            string token = StorageApplicationPermissions.FutureAccessList.Add(document); // Get a token for the future use of the document
+            // without asking the user again; it is stored in settings just below. The one fixed
+            // token is replaced on every call, so the limited list does not fill up.
+            string token = "documentToken";
+            StorageApplicationPermissions.FutureAccessList.AddOrReplace(token, document); // Keep the document for its future use
 
             myDocument.Text = "Document: " + document.Path; // Update the display to show the new document name
 

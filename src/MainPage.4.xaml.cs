@@ -468,8 +468,7 @@ namespace MyHealthHistory
 
         private void ItemAdd_Cancel(object c, RoutedEventArgs _)
         {
-            // This reads healthHistory directly, so it needs a history to be loaded.
-            itemAddTitle.Text = $"Add Item: #{healthHistory.ItemCount() + 1}";
+            itemAddTitle.Text = $"Add Item: #{(healthHistory == null ? 0 : healthHistory.ItemCount()) + 1}";
             itemAddNoteText.Tag = null;
             itemAddNoteText.Text = "";
             itemAddDiastolic.Text = "";
@@ -532,7 +531,7 @@ namespace MyHealthHistory
             }
             catch(Exception excep)
             {
-                throw new Exception("ItemEdit_SliderChanged " + excep.Message);
+                await Message(true, "ItemEdit_SliderChanged error", excep.Message);
             }
 
             itemEditSliderBusy = false;
@@ -582,7 +581,7 @@ namespace MyHealthHistory
                 // Check for original record:
                 DateTimeOffset originalDateTime = item.DateTime;
 
-                if(CommitEdit(out DateTimeOffset dateTime, out int diastolic, out int systolic, out int pulse,
+                if(CanCommitEdit(out DateTimeOffset dateTime, out int diastolic, out int systolic, out int pulse,
                               out int weight, out int glucose, out float tempC, out int spO2, out List<int> noteIndexes))
                 {
                     if(spO2 < 0f && tempC < 0f && weight < 0 && pulse < 0 && systolic < 0 && diastolic < 0 && glucose < 0)
@@ -602,7 +601,9 @@ namespace MyHealthHistory
                         try
                         {
                             // The old record is removed by its original date before the new one is
-                            // added, so a changed date does not leave two copies.
+                            // added, so a changed date does not leave two copies. The record list
+                            // gets the new one in the old one's place.
+                            healthItems[healthItems.IndexOf(healthHistories.Get(originalDateTime))] = item;
                             healthHistories.Remove(originalDateTime);
                             item.IsModified = true;
                             healthHistories.Add(item);

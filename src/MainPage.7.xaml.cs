@@ -223,7 +223,6 @@ namespace MyHealthHistory
 						catch (Exception exception)
 						{
 							await this.Message(true, "GetYearsToConvert: Could not get the document version", exception.Message);
-							this.document = null;
 							// A file whose version cannot be read is reported and skipped, and the
 							// scan goes on with the next file.
 							continue;

@@ -100,7 +100,12 @@ namespace MyHealthHistory
                 // Each committed edit is saved right away, so earlier edits stay saved if a later
                 // one is cancelled.
                 healthHistory.Notes.Change(noteIndex, noteInput.Text.Trim());
-                await healthHistory.Notes.Save(documentFolder, healthHistory.Year);
+                try { await healthHistory.Notes.Save(documentFolder, healthHistory.Year); }
+                catch (Exception ex)
+                {
+                    await Message(true, "Could not save the notes document changes.", ex.Message);
+                    return;
+                }
             }
         }
 

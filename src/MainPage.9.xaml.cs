@@ -84,12 +84,11 @@ namespace MyHealthHistory
 							}
 							allRecords = healthItems.Count;
 							// Only a file that loaded successfully is kept, so document ends up as
-							// the last good file, or null when none loaded.
+							// the last good file, even when a later one fails.
 							document = file;
 						}
 					} catch(Exception e) {
 						await Message(true,"LoadDocument: Could not load the document[1]",e.Message);
-						document = null;
 					}
 				}
 			}

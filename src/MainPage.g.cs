@@ -404,6 +404,7 @@ namespace MyHealthHistory
         }
         private void Help_Home(global::System.Object c, global::Windows.UI.Xaml.RoutedEventArgs _)
         {
+            this.helpTopics.SelectedIndex = -1;
             this.helpTopics.SelectedItem = "Content";
             this.helpBack.IsEnabled = this.help.CanGoBack;
             this.helpNext.IsEnabled = this.help.CanGoForward;

@@ -161,14 +161,16 @@ namespace MyHealthHistory
         {
             // Both listings are taken before the destination folder is created. When the
             // destination sits inside the source, as with the backup, the new folder is then not
-            // copied into itself.
+            // copied into itself, and an earlier backup listed at its path is skipped. Each
+            // subfolder is copied under its own name.
             IReadOnlyList<StorageFolder> folders = await srcFolder.GetFoldersAsync();
             IReadOnlyList<StorageFile> files = await srcFolder.GetFilesAsync();
             StorageFolder dstFolder = dstContainer;
             if (desiredName != null)
                 dstFolder = await dstContainer.CreateFolderAsync(desiredName, CreationCollisionOption.ReplaceExisting);
             foreach (StorageFolder storageFolder in (IEnumerable<StorageFolder>)folders)
-                await CopyFolderAsync(storageFolder, dstFolder);
+                if (storageFolder.Path != dstFolder.Path)
+                    await CopyFolderAsync(storageFolder, dstFolder, storageFolder.Name);
             foreach (StorageFile storageFile in (IEnumerable<StorageFile>)files)
                 await storageFile.CopyAsync((IStorageFolder)dstFolder, storageFile.Name, NameCollisionOption.ReplaceExisting);
         }
@@ -181,8 +183,8 @@ namespace MyHealthHistory
             try
             {
                 // The backup folder is created inside the folder it copies. ReplaceExisting
-                // deletes an earlier backup first, and each run copies the whole document tree
-                // again.
+                // deletes an earlier backup first, and each run copies the rest of the document
+                // tree again.
                 await CopyFolderAsync(documentFolder, documentFolder, "Version-3 Backup");
             }
             catch (Exception ex2)
@@ -195,9 +197,9 @@ namespace MyHealthHistory
         {
             // The slider ends at the first record of the viewed window. For example, 200 records
             // viewing 30 gives 170. When recordsToView is -1 ("all") or larger than allRecords,
-            // the result is negative and the slider uses allRecords instead.
+            // the slider uses allRecords instead.
             int num = allRecords - recordsToView;
-            if (num < 0)
+            if (num < 0 || recordsToView < 0)
                 num = allRecords;
             plotSlider.Maximum = (double)num;
             plotSlider.Value = (double)num;
@@ -582,7 +584,6 @@ namespace MyHealthHistory
                     {
                         if (!HHI.NoteIndexes.Contains(noteIndex))
                         {
-                            HHI.NoteIndexes = noteIndexes;
                             changed = true;
                             break;
                         }
@@ -602,18 +603,17 @@ namespace MyHealthHistory
         }
         private bool CommitEdit(out DateTimeOffset dateTime, out int systolic, out int diastolic, out int pulse, out int weight, out int glucose, out float tempC, out int spO2, out List<int> noteIndexes)
         {
-            // The outcome is shown on the Add button, not the Edit button, though the check runs
-            // on the edit fields.
+            // The outcome is shown on the Edit button, whose fields the check runs on.
             if (CanCommitEdit(out dateTime, out systolic, out diastolic, out pulse, out weight, out glucose, out tempC, out spO2, out noteIndexes))
             {
-                itemAddCommit.Background = (Brush)brushLightGreen;
-                itemAddCommit.Content = "Commit";
-                itemAddCommit.IsEnabled = true;
+                itemEditCommit.Background = (Brush)brushLightGreen;
+                itemEditCommit.Content = "Commit";
+                itemEditCommit.IsEnabled = true;
                 return true;
             }
-            itemAddCommit.Background = (Brush)brushLightGray;
-            itemAddCommit.Content = "Commit";
-            itemAddCommit.IsEnabled = false;
+            itemEditCommit.Background = (Brush)brushLightGray;
+            itemEditCommit.Content = "Commit";
+            itemEditCommit.IsEnabled = false;
             return false;
         }
         /// <summary>
