@@ -148,17 +148,17 @@ namespace MyHealthHistory {
         var gap = 1f; var dv = 5; var nh = 0;
         // Tries steps of 5 to 30 and stops at the first one whose rows are more than 11 pixels
         // apart. Example: a range of 200 on a 400-pixel canvas with a step of 5 gives 40 rows, 10
-        // pixels apart, so a step of 10 is used instead.
+        // pixels apart, so a step of 10 is used instead. The rows are one step dv apart in value.
         for (; dv < 35; dv += 5) { // find out the best number of ints.
           nh = (int)((maxy - miny) / dv);
-          gap = (float)(canvasH / nh);
+          gap = (float)(canvasH * dv / (maxy - miny));
           if (gap > 11) break;
         }
         // Small ranges fall back to steps of 1 or 2 so there are still several grid lines.
         if (nh == 1) {
-          nh = (int)(maxy - miny); gap = (float)((float)canvasH / nh); dv = 1;
+          nh = (int)(maxy - miny); gap = (float)((float)canvasH / (maxy - miny)); dv = 1;
         } else if (nh < 5) {
-          nh = (int)((maxy - miny) / 2); gap = (float)(canvasH / nh); dv = 2;
+          nh = (int)((maxy - miny) / 2); gap = (float)(canvasH * 2 / (maxy - miny)); dv = 2;
         }
         for (float y = gap; y < canvasH; y += gap) {
           // Labels start at miny plus one step, because the bottom line sits on the edge and is
@@ -249,11 +249,15 @@ namespace MyHealthHistory {
     private bool disposed = false;
     public void Dispose() { Dispose(true); GC.SuppressFinalize(this); }
     /// <summary>
-    /// Safe to call again: the brush is released only once.
+    /// Safe to call again: the brush and the text formats are released only once.
     /// </summary>
     protected void Dispose(bool disposing) {
       if (disposed) return;
       brushSweetZone?.Dispose();
+      formatDistribution.Dispose();
+      formatGrid.Dispose();
+      formatTitle.Dispose();
+      formatYear.Dispose();
       disposed = true;
     }
   }

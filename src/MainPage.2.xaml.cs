@@ -186,6 +186,7 @@ namespace MyHealthHistory
                             continue;
                         foreach (ClassHealthHistoryItem item in healthHistoryItems)
                         {
+                            if (item == null) continue;
                             if ((type == "Diastolic") && ((value = item.Diastolic) > -1)) ;
                             else if ((type == "Systolic") && ((value = item.Systolic) > -1)) ;
                             else if ((type == "Glucose") && ((value = (item.Glucose)) > -1)) ;
@@ -196,12 +197,13 @@ namespace MyHealthHistory
                             else continue;
                             // The bin is the offset from the axis bottom. Example: 36.7 °C with a
                             // bottom of 35 lands in bin (int)(10 × 1.7) = 17. A weight of 72.4
-                            // with a bottom of 50 lands in bin 22.
+                            // with a bottom of 50 lands in bin 22. A reading outside the fixed
+                            // Temp-C or SpO2% axis is counted in its end bin.
                             if (type == "Temp-C")
                                 i = (int)(10 * (value - minimumGraph));
                             else
                                 i = (int)(value - minimumGraph);
-                            totals[i]++;
+                            totals[Math.Min(Math.Max(i, 0), cases - 1)]++;
                         }
                     }
                     // The tallest bin, used as the vertical scale of the histogram.
@@ -408,6 +410,7 @@ namespace MyHealthHistory
                     int[] totals = new int[cases];
                     foreach (ClassHealthHistoryItem item in hisItems)
                     {
+                        if (item == null) continue;
                         if ((type == "Diastolic") && ((value = item.Diastolic) > -1)) ;
                         else if ((type == "Systolic") && ((value = item.Systolic) > -1)) ;
                         else if ((type == "Glucose") && ((value = (item.Glucose)) > -1)) ;
@@ -420,7 +423,7 @@ namespace MyHealthHistory
                             i = (int)(10 * (value - minimumGraph));
                         else
                             i = (int)(value - minimumGraph);
-                        totals[i]++;
+                        totals[Math.Min(Math.Max(i, 0), cases - 1)]++;
                     }
 
                     float maxCases = float.MinValue;

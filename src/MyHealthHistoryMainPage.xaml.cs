@@ -155,90 +155,92 @@ namespace MyHealthHistory
                             avg += histVal;
                             ++div;
                         }
+                    }
+                    // With no reading of this type there is nothing to plot.
+                    if (div == 0)
+                    {
+                        return;
+                    }
 
-                        // These range adjustments sit inside the year loop, so they run again
-                        // after every year. The padding of 10 and the margins are therefore added
-                        // once per year that has items, and the range grows with the number of
-                        // years. Temp-C and SpO2% are reset to fixed ranges each time, so for them
-                        // only the last margin counts.
-                        if (type == "Temp-C")
+                    // The range is padded once, after every year has been read. Temp-C and SpO2%
+                    // use fixed ranges.
+                    if (type == "Temp-C")
+                    {
+                        min = 35F;
+                        max = 40F;
+                    }
+                    else if (type == "SpO2%")
+                    {
+                        min = 70F;
+                        max = 100F;
+                    }
+                    else
+                    {
+                        // The padding of 10 keeps the extreme points off the edges of the
+                        // plot. Both values are float, so multiplying by 10 after dividing by
+                        // 10 gives back the same number and does not round to a multiple of
+                        // 10.
+                        min -= 10F;
+                        max += 10F;
+                        min = 10F * (min / 10F);
+                        max = 10F * (max / 10F);
+                    }
+                    // Optional top and bottom margins per metric, used only when the matching
+                    // xbm flag is set.
+                    if (type == "Diastolic")
+                    {
+                        if (xbmDiastolic)
                         {
-                            min = 35F;
-                            max = 40F;
+                            max += tmDiastolic;
+                            min -= bmDiastolic;
                         }
-                        else if (type == "SpO2%")
+                    }
+                    else if (type == "Systolic")
+                    {
+                        if (xbmSystolic)
                         {
-                            min = 70F;
-                            max = 100F;
+                            max += tmSystolic;
+                            min -= bmSystolic;
                         }
-                        else
+                    }
+                    else if (type == "Glucose")
+                    {
+                        if (xbmGlucose)
                         {
-                            // The padding of 10 keeps the extreme points off the edges of the
-                            // plot. Both values are float, so multiplying by 10 after dividing by
-                            // 10 gives back the same number and does not round to a multiple of
-                            // 10.
-                            min -= 10F;
-                            max += 10F;
-                            min = 10F * (min / 10F);
-                            max = 10F * (max / 10F);
+                            max += tmGlucose;
+                            min -= bmGlucose;
                         }
-                        // Optional top and bottom margins per metric, used only when the matching
-                        // xbm flag is set.
-                        if (type == "Diastolic")
+                    }
+                    else if (type == "Weight")
+                    {
+                        if (xbmWeight)
                         {
-                            if (xbmDiastolic)
-                            {
-                                max += tmDiastolic;
-                                min -= bmDiastolic;
-                            }
+                            max += tmWeight;
+                            min -= bmWeight;
                         }
-                        else if (type == "Systolic")
+                    }
+                    else if (type == "Pulse")
+                    {
+                        if (xbmPulse)
                         {
-                            if (xbmSystolic)
-                            {
-                                max += tmSystolic;
-                                min -= bmSystolic;
-                            }
+                            max += tmPulse;
+                            min -= bmPulse;
                         }
-                        else if (type == "Glucose")
+                    }
+                    else if (type == "Temp-C")
+                    {
+                        if (xbmTempC)
                         {
-                            if (xbmGlucose)
-                            {
-                                max += tmGlucose;
-                                min -= bmGlucose;
-                            }
+                            max += (float)tmTempC;
+                            min -= (float)bmTempC;
                         }
-                        else if (type == "Weight")
+                    }
+                    else if (type == "SpO2%")
+                    {
+                        if (xbmSpO2)
                         {
-                            if (xbmWeight)
-                            {
-                                max += tmWeight;
-                                min -= bmWeight;
-                            }
-                        }
-                        else if (type == "Pulse")
-                        {
-                            if (xbmPulse)
-                            {
-                                max += tmPulse;
-                                min -= bmPulse;
-                            }
-                        }
-                        else if (type == "Temp-C")
-                        {
-                            if (xbmTempC)
-                            {
-                                max += (float)tmTempC;
-                                min -= (float)bmTempC;
-                            }
-                        }
-                        else if (type == "SpO2%")
-                        {
-                            if (xbmSpO2)
-                            {
-                                max += tmSpO2;
-                                min -= bmSpO2;
-                            }
+                            max += tmSpO2;
+                            min -= bmSpO2;
                         }
                     }
                     // The lower bound is clamped at zero, so the plot never reaches below zero.
@@ -246,8 +248,8 @@ namespace MyHealthHistory
                     {
                         min = 0;
                     }
-                    // If no reading was valid, div is 0 and avg becomes NaN. It is then shifted by
-                    // min so it sits in the same offset space as the plotted points.
+                    // The average is shifted by min so it sits in the same offset space as the
+                    // plotted points.
                     avg /= div;
                     avg -= min;
 
@@ -342,6 +344,13 @@ namespace MyHealthHistory
                     first = true;
                     foreach (int year in healthHistories.Years())
                     {
+                        // A year divider is drawn at the x where each later year starts. It is
+                        // drawn even for a year that has no items, so in that case it lands on
+                        // the same x as the next one.
+                        if (val > 0)
+                        {
+                            canvas.DrawYear(cds, val, year);
+                        }
                         ClassHealthHistory healthHistory = healthHistories.GetYear(year);
                         if (healthHistory == null)
                         {
@@ -393,13 +402,6 @@ namespace MyHealthHistory
                         }
                         foreach (int year in healthHistories.Years())
                         {
-                            // A year divider is drawn at the x where each later year starts. It is
-                            // drawn even for a year that has no items, so in that case it lands on
-                            // the same x as the next one.
-                            if (val > 0)
-                            {
-                                canvas.DrawYear(cds, val, year);
-                            }
                             ClassHealthHistory healthHistory = healthHistories.GetYear(year);
                             if (healthHistory == null)
                             {
@@ -433,14 +435,13 @@ namespace MyHealthHistory
                                 {
                                     histVal -= min;
                                     double raVal = 0;
-                                    // A reading below min after shifting is set to the average,
-                                    // but that value is then not used and raVal stays 0 for this
-                                    // point.
+                                    // A reading below min after shifting is set to the average
+                                    // before it joins the window.
                                     if (histVal < 0)
                                     {
                                         histVal = (float)avg;
                                     }
-                                    else if (nVal < runLength)
+                                    if (nVal < runLength)
                                     {
                                         // Example with runLength 3 and readings 5, 7, 9: the
                                         // running averages are 5, 6 and 7. A fourth reading of 11
@@ -463,7 +464,7 @@ namespace MyHealthHistory
                                         // pass.
                                         for (int ix = 1; ix < runLength; ++ix)
                                         {
-                                            raVal += rAvg[ixx];
+                                            raVal += rAvg[ix];
                                             rAvg[ixx] = rAvg[ix];
                                             ++ixx;
                                         }
@@ -593,7 +594,11 @@ namespace MyHealthHistory
                     avg2 += val;
                     ++div2;
                 }
-                // If the window has no valid reading, div2 is 0 and avg2 is NaN.
+                // With no reading of this type in the window there is nothing to plot.
+                if (div2 == 0)
+                {
+                    return;
+                }
                 avg2 /= div2;
                 // In swapped terms these set the lower bound to 35 and the upper bound to 40 for
                 // Temp-C, and 70 to 100 for SpO2%.
@@ -772,9 +777,8 @@ namespace MyHealthHistory
                     {
                         continue;
                     }
-                    // The first item is never given a year line. After that, a line is drawn
-                    // whenever the year changes. lastYear starts at 0, so the second item always
-                    // draws one.
+                    // The first item is never given a year line; it sets lastYear. After that, a
+                    // line is drawn whenever the year changes.
                     if (val > 0) //draw year line between years
                     {
                         if (item.DateTime.Year != lastYear)
@@ -782,6 +786,10 @@ namespace MyHealthHistory
                             lastYear = item.DateTime.Year;
                             canvas.DrawYear(cds, val, lastYear);
                         }
+                    }
+                    else
+                    {
+                        lastYear = item.DateTime.Year;
                     }
                     // Marks the item currently being edited. This is found by reference equality,
                     // and the first slot is never marked.
@@ -849,7 +857,7 @@ namespace MyHealthHistory
                                 {
                                     histVal = (float)avg2;
                                 }
-                                else if (nVal < runningAvgLength)
+                                if (nVal < runningAvgLength)
                                 {
                                     for (int ix = 0; ix < nVal + 1; ++ix)
                                     {
@@ -864,7 +872,7 @@ namespace MyHealthHistory
                                     int ixx = 0;
                                     for (int ix = 1; ix < runningAvgLength; ++ix)
                                     {
-                                        raVal += rAvg[ixx];
+                                        raVal += rAvg[ix];
                                         rAvg[ixx] = rAvg[ix];
                                         ++ixx;
                                     }
@@ -976,10 +984,9 @@ namespace MyHealthHistory
             return ndt;
         }
         /// <summary>
-        /// Returns false only for Cancel. True covers both Yes (append) and No (replace), so this
-        /// result cannot tell the two apart.
+        /// Returns true for Yes (append), false for No (replace) and null for Cancel.
         /// </summary>
-        private async Task<bool> AppendOrReplace(string title)
+        private async Task<bool?> AppendOrReplace(string title)
         {
             ContentDialog dialog = new ContentDialog()
             {
@@ -997,9 +1004,9 @@ namespace MyHealthHistory
             // None is returned both for the close button and for closing the dialog any other way.
             if (result == ContentDialogResult.None) // cancel
             {
-                return false;
+                return null;
             }
-            return true;
+            return result == ContentDialogResult.Primary;
         }
 
         /// <summary>
@@ -1206,11 +1213,12 @@ namespace MyHealthHistory
                 UpdateFileButtons();
                 return;
             }
-            // The folder is added to the future access list again on every call, and its token is
-            // saved so the folder can be reopened in a later session without the picker.
-            string token =
-                    StorageApplicationPermissions.
-                    FutureAccessList.Add(documentFolder);
+            // The folder replaces its one fixed token in the future access list on every call, and
+            // the token is saved so the folder can be reopened in a later session without the
+            // picker.
+            string token = "documentFolderToken";
+            StorageApplicationPermissions.
+                    FutureAccessList.AddOrReplace(token, documentFolder);
             settings.Values["documentFolderToken"] = token;
             myDocumentFolder.Text = "Documents: " + documentFolder.Path;
             folderRename.IsEnabled = true;
