@@ -185,7 +185,7 @@ namespace MyHealthHistory.Tests
         }
 
         [Fact]
-        public async Task LoadDocument_SkipsAnUnknownNoteIndex_AndReportsAMissingEndOfRecord()
+        public async Task LoadDocument_SkipsAnUnknownNoteIndex_AndReportsAWrongEndOfRecord()
         {
             using var temp = new TempFolder();
             StorageFolder folder = await temp.Open();
