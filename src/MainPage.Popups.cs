@@ -1,15 +1,20 @@
 using System;
+using System.Threading.Tasks;
+using Microsoft.Graphics.Canvas.UI.Xaml;
+using Windows.UI.Xaml;
+using Windows.UI.Xaml.Controls;
+using Windows.UI.Xaml.Input;
 
 namespace MyHealthHistory
 {
-    public sealed partial class MainPage : global::Windows.UI.Xaml.Controls.Page, global::Windows.UI.Xaml.Markup.IComponentConnector, global::Windows.UI.Xaml.Markup.IComponentConnector2
+    public sealed partial class MainPage : Page
     {
-        private void ItemEdit_DateChanged(global::System.Object c, global::Windows.UI.Xaml.Controls.DatePickerValueChangedEventArgs _) 
+        private void ItemEdit_DateChanged(object c, DatePickerValueChangedEventArgs _) 
         {
             if (this.initializeComponents || this.itemEditSliderBusy)
                 return;
             this.itemEditSliderBusy = true;
-            if (this.CommitEdit(out var editTime, out var value1, out var value2, out var value3, out var value4, out var value5, out var floatValue, out var value6, out var values))
+            if (this.CommitEdit(out var editTime, out var systolic, out var diastolic, out var pulse, out var weight, out var glucose, out var tempC, out var spO2, out var noteIndexes))
             {
                 this.itemEditCommit.Background = this.brushLightGreen;
                 this.itemEditCommit.IsEnabled = true;
@@ -22,12 +27,12 @@ namespace MyHealthHistory
         }
 
 
-        private void ItemEdit_TimeChanged(global::System.Object c, global::Windows.UI.Xaml.Controls.TimePickerValueChangedEventArgs _) 
+        private void ItemEdit_TimeChanged(object c, TimePickerValueChangedEventArgs _) 
         {
             if (this.initializeComponents || this.itemEditSliderBusy)
                 return;
             this.itemEditSliderBusy = true;
-            if (this.CommitEdit(out var editTime, out var value1, out var value2, out var value3, out var value4, out var value5, out var floatValue, out var value6, out var values))
+            if (this.CommitEdit(out var editTime, out var systolic, out var diastolic, out var pulse, out var weight, out var glucose, out var tempC, out var spO2, out var noteIndexes))
             {
                 this.itemEditCommit.Background = this.brushLightGreen;
                 this.itemEditCommit.IsEnabled = true;
@@ -38,7 +43,7 @@ namespace MyHealthHistory
             this.itemEditCommit.IsEnabled = false;
             this.itemEditSliderBusy = false;
         }
-        private void ItemEdit_TimeFormatChanged(global::System.Object c, global::Windows.UI.Xaml.RoutedEventArgs _) 
+        private void ItemEdit_TimeFormatChanged(object c, RoutedEventArgs _) 
         {
             if (this.busyCommitCheck)
                 return;
@@ -54,12 +59,12 @@ namespace MyHealthHistory
             this.itemEditTimeFormat.Content = "12H";
             this.busyCommitCheck = false;
         }
-        private void ItemEdit_DataChanged(global::System.Object c, global::Windows.UI.Xaml.Controls.TextChangedEventArgs _) 
+        private void ItemEdit_DataChanged(object c, TextChangedEventArgs _) 
         {
            if (this.busyCommitCheck) 
                return;
            this.busyCommitCheck = true;
-           if (this.CommitEdit(out var editTime, out var value1, out var value2, out var value3, out var value4, out var value5, out var floatValue, out var value6, out var values))
+           if (this.CommitEdit(out var editTime, out var systolic, out var diastolic, out var pulse, out var weight, out var glucose, out var tempC, out var spO2, out var noteIndexes))
             {
                 this.itemEditCommit.Background = this.brushLightGreen;
                 this.itemEditCommit.IsEnabled = true;
@@ -72,11 +77,11 @@ namespace MyHealthHistory
         }
 
 
-        private void Item_PopupOptions(global::System.Object c, global::Windows.UI.Xaml.Input.TappedRoutedEventArgs e)
+        private void Item_PopupOptions(object c, TappedRoutedEventArgs e)
         {
-            if (!(e.OriginalSource is global::Windows.UI.Xaml.Controls.Image image))
+            if (!(e.OriginalSource is Image image))
                 return;
-            if (!(image.Parent is global::Microsoft.Graphics.Canvas.UI.Xaml.CanvasControl canvasControl))
+            if (!(image.Parent is CanvasControl canvasControl))
                 return;
             this.selectedCanvasControl = canvasControl;
             switch (this.selectedCanvasControl.Name)
@@ -133,7 +138,7 @@ namespace MyHealthHistory
             }
             this.popupItemSettings.IsOpen = true;
         }
-        private async void Item_SetMinSweetZone(global::System.Object c, global::Windows.UI.Xaml.RoutedEventArgs _)
+        private async void Item_SetMinSweetZone(object c, RoutedEventArgs _)
         {
             var swVal = this.sweetZoneMin.Text.Trim();
             try
@@ -191,7 +196,7 @@ namespace MyHealthHistory
                 await Message(true, "Invalid sweet zone Min-value: '" + swVal + "'", ex.Message);
             }
         }
-        private async void Item_SetMaxSweetZone(global::System.Object c, global::Windows.UI.Xaml.RoutedEventArgs _)
+        private async void Item_SetMaxSweetZone(object c, RoutedEventArgs _)
         {
             var swVal = this.sweetZoneMax.Text.Trim();
             try
@@ -252,7 +257,7 @@ namespace MyHealthHistory
                 await Message(true, "Invalid sweet zone Max-value: '" + swVal + "'", ex.Message);
             }
         }
-        private async void Item_SetMarginBottom(global::System.Object c, global::Windows.UI.Xaml.RoutedEventArgs _)
+        private async void Item_SetMarginBottom(object c, RoutedEventArgs _)
         {
             var swVal = this.itemMarginBottom.Text.Trim();
             try
@@ -310,7 +315,7 @@ namespace MyHealthHistory
                 await Message(true, "Invalid bottom-margin value: '" + swVal + "'", ex.Message);
             }
         }
-        private async void Item_SetMarginTop(global::System.Object c, global::Windows.UI.Xaml.RoutedEventArgs _)
+        private async void Item_SetMarginTop(object c, RoutedEventArgs _)
         {
             var swVal = this.itemMarginTop.Text.Trim();
             try
@@ -375,11 +380,11 @@ namespace MyHealthHistory
         }
 
 
-        private async void File_Save(object c, global::Windows.UI.Xaml.RoutedEventArgs _) 
+        private async void File_Save(object c, RoutedEventArgs _) 
         {
             await FileSave();
         }
-        private async System.Threading.Tasks.Task FileSave()
+        private async Task FileSave()
         {
             try
             {
@@ -398,34 +403,34 @@ namespace MyHealthHistory
                 await this.Message(true, "Could not save the document changes", e.Message);
             }
         }
-        private async void File_Close(object c, global::Windows.UI.Xaml.RoutedEventArgs _) 
+        private async void File_Close(object c, RoutedEventArgs _) 
         {
             await FileClose();
         }
-        private void Help_Home(global::System.Object c, global::Windows.UI.Xaml.RoutedEventArgs _)
+        private void Help_Home(object c, RoutedEventArgs _)
         {
             this.helpTopics.SelectedIndex = -1;
             this.helpTopics.SelectedItem = "Content";
             this.helpBack.IsEnabled = this.help.CanGoBack;
             this.helpNext.IsEnabled = this.help.CanGoForward;
         }
-        private void Help_Back(global::System.Object c, global::Windows.UI.Xaml.RoutedEventArgs _)
+        private void Help_Back(object c, RoutedEventArgs _)
         {
             if (this.help.CanGoBack) this.help.GoBack();
             this.helpBack.IsEnabled = this.help.CanGoBack;
             this.helpNext.IsEnabled = this.help.CanGoForward;
         }
-        private void Help_Next(global::System.Object c, global::Windows.UI.Xaml.RoutedEventArgs _)
+        private void Help_Next(object c, RoutedEventArgs _)
         {
             if (this.help.CanGoForward) this.help.GoForward();
             this.helpBack.IsEnabled = this.help.CanGoBack;
             this.helpNext.IsEnabled = this.help.CanGoForward;
         }
-        private void Help_Close(global::System.Object c, global::Windows.UI.Xaml.RoutedEventArgs _)
+        private void Help_Close(object c, RoutedEventArgs _)
         {
             this.popupHelp.IsOpen = false;
         }
-        private void Help_SelectChanged(global::System.Object c, global::Windows.UI.Xaml.Controls.SelectionChangedEventArgs _)
+        private void Help_SelectChanged(object c, SelectionChangedEventArgs _)
         {
             if (this.helpTopics.SelectedIndex < 0)
                 return;
