@@ -347,7 +347,7 @@ namespace MyHealthHistory
             if (count == 0) count = 7; // When nothing is showing, everything is turned off
 
             // Get the plot height
-            double plotHeight = (appScrollViewer.Height - (double)38.0) / (double)count;
+            double plotHeight = (appScrollViewer.Height - 38.0) / count;
             // Below 92 the plots are held at 92 and the scroll viewer scrolls instead of shrinking
             // them further.
             if (plotHeight < 92)

@@ -168,11 +168,11 @@ namespace MyHealthHistory
             StorageFolder dstFolder = dstContainer;
             if (desiredName != null)
                 dstFolder = await dstContainer.CreateFolderAsync(desiredName, CreationCollisionOption.ReplaceExisting);
-            foreach (StorageFolder storageFolder in (IEnumerable<StorageFolder>)folders)
+            foreach (StorageFolder storageFolder in folders)
                 if (storageFolder.Path != dstFolder.Path)
                     await CopyFolderAsync(storageFolder, dstFolder, storageFolder.Name);
-            foreach (StorageFile storageFile in (IEnumerable<StorageFile>)files)
-                await storageFile.CopyAsync((IStorageFolder)dstFolder, storageFile.Name, NameCollisionOption.ReplaceExisting);
+            foreach (StorageFile storageFile in files)
+                await storageFile.CopyAsync(dstFolder, storageFile.Name, NameCollisionOption.ReplaceExisting);
         }
         private async Task CreateVersion3BackupFolder()
         {
@@ -198,11 +198,11 @@ namespace MyHealthHistory
             // The slider ends at the first record of the viewed window. For example, 200 records
             // viewing 30 gives 170. When recordsToView is -1 ("all") or larger than allRecords,
             // the slider uses allRecords instead.
-            int num = allRecords - recordsToView;
-            if (num < 0 || recordsToView < 0)
-                num = allRecords;
-            plotSlider.Maximum = (double)num;
-            plotSlider.Value = (double)num;
+            int sliderMaximum = allRecords - recordsToView;
+            if (sliderMaximum < 0 || recordsToView < 0)
+                sliderMaximum = allRecords;
+            plotSlider.Maximum = sliderMaximum;
+            plotSlider.Value = sliderMaximum;
         }
         async private Task SelectNote(bool edit)
         {
@@ -239,7 +239,7 @@ namespace MyHealthHistory
                     }
                     else
                         itemEditNoteText.Tag = new List<int>() { index };
-                    itemEditNoteText.Text += string.Format("#{0}: {1}\r\n", (object) index, (object) note);
+                    itemEditNoteText.Text += string.Format("#{0}: {1}\r\n", index, note);
                 }
                 else
                 {
@@ -251,25 +251,25 @@ namespace MyHealthHistory
                     }
                     else
                         itemAddNoteText.Tag = new List<int>() { index };
-                    itemAddNoteText.Text += string.Format("#{0}: {1}\r\n", (object) index, (object) note);
+                    itemAddNoteText.Text += string.Format("#{0}: {1}\r\n", index, note);
                 }
             }
             else if (edit)
             {
                 itemEditNoteText.Tag = new List<int>() { index };
-                itemEditNoteText.Text = string.Format("#{0}: {1}\r\n", (object) index, (object) note);
+                itemEditNoteText.Text = string.Format("#{0}: {1}\r\n", index, note);
             }
             else
             {
                 itemAddNoteText.Tag = new List<int>() { index };
-                itemAddNoteText.Text = string.Format("#{0}: {1}\r\n", (object) index, (object) note);
+                itemAddNoteText.Text = string.Format("#{0}: {1}\r\n", index, note);
             }
             if (edit)
             {
                 ClassHealthHistoryItem HHI = healthHistory.Get((int)itemEditSlider.Value);
                 if (HHI != null)
                 {
-                    itemEditCommit.Background = (Brush)brushLightGreen;
+                    itemEditCommit.Background = brushLightGreen;
                     itemEditNoteClear.IsEnabled = true;
                     itemEditCommit.IsEnabled = true;
                     // Marking the item as modified lets CanCommitEdit accept the edit even when no
@@ -279,7 +279,7 @@ namespace MyHealthHistory
             }
             else
             {
-                itemAddCommit.Background = (Brush)brushLightGreen;
+                itemAddCommit.Background = brushLightGreen;
                 itemAddCommit.IsEnabled = true;
             }
         }
@@ -298,15 +298,15 @@ namespace MyHealthHistory
                 return false;
             }
 
-            itemEditDatePicker.Background = (Brush)brushWhite;
-            itemEditTimePicker.Background = (Brush)brushWhite;
-            itemEditDiastolic.Background = (Brush)brushWhite;
-            itemEditSystolic.Background = (Brush)brushWhite;
-            itemEditGlucose.Background = (Brush)brushWhite;
-            itemEditWeight.Background = (Brush)brushWhite;
-            itemEditPulse.Background = (Brush)brushWhite;
-            itemEditTempC.Background = (Brush)brushWhite;
-            itemEditSpO2.Background = (Brush)brushWhite;
+            itemEditDatePicker.Background = brushWhite;
+            itemEditTimePicker.Background = brushWhite;
+            itemEditDiastolic.Background = brushWhite;
+            itemEditSystolic.Background = brushWhite;
+            itemEditGlucose.Background = brushWhite;
+            itemEditWeight.Background = brushWhite;
+            itemEditPulse.Background = brushWhite;
+            itemEditTempC.Background = brushWhite;
+            itemEditSpO2.Background = brushWhite;
             // Every out value gets a default before any early return, as C# requires.
             dateTime = DateTime.Now;
             diastolic = -1;
@@ -341,7 +341,7 @@ namespace MyHealthHistory
                         // exception and is rejected the same way.
                         if (diastolic < 10 || 140 < diastolic)
                         {
-                            itemEditDiastolic.Background = (Brush)brushTomato;
+                            itemEditDiastolic.Background = brushTomato;
                             return RejectEdit();
                         }
                         else
@@ -349,7 +349,7 @@ namespace MyHealthHistory
                     }
                     catch (Exception)
                     {
-                        itemEditDiastolic.Background = (Brush)brushTomato;
+                        itemEditDiastolic.Background = brushTomato;
                         return RejectEdit();
                     }
                 }
@@ -368,7 +368,7 @@ namespace MyHealthHistory
                         // Accepted range is 10 to 250.
                         if (systolic < 10 || 250 < systolic)
                         {
-                            itemEditSystolic.Background = (Brush)brushTomato;
+                            itemEditSystolic.Background = brushTomato;
                             return RejectEdit();
                         }
                         else
@@ -376,7 +376,7 @@ namespace MyHealthHistory
                     }
                     catch (Exception)
                     {
-                        itemEditSystolic.Background = (Brush)brushTomato;
+                        itemEditSystolic.Background = brushTomato;
                         return RejectEdit();
                     }
                 }
@@ -387,8 +387,8 @@ namespace MyHealthHistory
             {
                 if (diastolic >= systolic)
                 {
-                    itemEditDiastolic.Background = (Brush)brushTomato;
-                    itemEditSystolic.Background = (Brush)brushTomato;
+                    itemEditDiastolic.Background = brushTomato;
+                    itemEditSystolic.Background = brushTomato;
                     return RejectEdit();
                 }
             }
@@ -406,7 +406,7 @@ namespace MyHealthHistory
                         // Accepted range is 10 to 600.
                         if (glucose < 10 || 600 < glucose)
                         {
-                            itemEditGlucose.Background = (Brush)brushTomato;
+                            itemEditGlucose.Background = brushTomato;
                             return RejectEdit();
                         }
                         else
@@ -414,7 +414,7 @@ namespace MyHealthHistory
                     }
                     catch (Exception)
                     {
-                        itemEditGlucose.Background = (Brush)brushTomato;
+                        itemEditGlucose.Background = brushTomato;
                         return RejectEdit();
                     }
                 }
@@ -433,7 +433,7 @@ namespace MyHealthHistory
                         // Accepted range is 10 to 400.
                         if (weight < 10 || 400 < weight)
                         {
-                            itemEditWeight.Background = (Brush)brushTomato;
+                            itemEditWeight.Background = brushTomato;
                             return RejectEdit();
                         }
                         else
@@ -441,7 +441,7 @@ namespace MyHealthHistory
                     }
                     catch (Exception)
                     {
-                        itemEditWeight.Background = (Brush)brushTomato;
+                        itemEditWeight.Background = brushTomato;
                         return RejectEdit();
                     }
                 }
@@ -460,7 +460,7 @@ namespace MyHealthHistory
                         // Accepted range is 30 to 200.
                         if (pulse < 30 || pulse > 200)
                         {
-                            itemEditPulse.Background = (Brush)brushTomato;
+                            itemEditPulse.Background = brushTomato;
                             return RejectEdit();
                         }
                         else
@@ -468,7 +468,7 @@ namespace MyHealthHistory
                     }
                     catch (Exception)
                     {
-                        itemEditPulse.Background = (Brush)brushTomato;
+                        itemEditPulse.Background = brushTomato;
                         return RejectEdit();
                     }
                 }
@@ -486,9 +486,9 @@ namespace MyHealthHistory
                         // Parsed as a double in the current culture and then narrowed to float.
                         // Accepted range is 30.0 to 40.0.
                         tempC = (float)Convert.ToDouble(itemEditTempC.Text);
-                        if (tempC < 30.0 || (double)tempC > 40.0)
+                        if (tempC < 30.0 || tempC > 40.0)
                         {
-                            itemEditTempC.Background = (Brush)brushTomato;
+                            itemEditTempC.Background = brushTomato;
                             return RejectEdit();
                         }
                         else
@@ -496,7 +496,7 @@ namespace MyHealthHistory
                     }
                     catch (Exception)
                     {
-                        itemEditTempC.Background = (Brush)brushTomato;
+                        itemEditTempC.Background = brushTomato;
                         return RejectEdit();
                     }
                 }
@@ -515,7 +515,7 @@ namespace MyHealthHistory
                         // Accepted range is 70 to 100.
                         if (spO2 < 70 || spO2 > 100)
                         {
-                            itemEditSpO2.Background = (Brush)brushTomato;
+                            itemEditSpO2.Background = brushTomato;
                             return RejectEdit();
                         }
                         else
@@ -523,7 +523,7 @@ namespace MyHealthHistory
                     }
                     catch (Exception)
                     {
-                        itemEditSpO2.Background = (Brush)brushTomato;
+                        itemEditSpO2.Background = brushTomato;
                         return RejectEdit();
                     }
                 }
@@ -552,8 +552,8 @@ namespace MyHealthHistory
                 }
                 catch (Exception)
                 {
-                    itemEditDatePicker.Background = (Brush)brushTomato;
-                    itemEditTimePicker.Background = (Brush)brushTomato;
+                    itemEditDatePicker.Background = brushTomato;
+                    itemEditTimePicker.Background = brushTomato;
                     return RejectEdit();
                 }
                 if (diastolic != HHI.Diastolic)
@@ -606,12 +606,12 @@ namespace MyHealthHistory
             // The outcome is shown on the Edit button, whose fields the check runs on.
             if (CanCommitEdit(out dateTime, out systolic, out diastolic, out pulse, out weight, out glucose, out tempC, out spO2, out noteIndexes))
             {
-                itemEditCommit.Background = (Brush)brushLightGreen;
+                itemEditCommit.Background = brushLightGreen;
                 itemEditCommit.Content = "Commit";
                 itemEditCommit.IsEnabled = true;
                 return true;
             }
-            itemEditCommit.Background = (Brush)brushLightGray;
+            itemEditCommit.Background = brushLightGray;
             itemEditCommit.Content = "Commit";
             itemEditCommit.IsEnabled = false;
             return false;
@@ -622,13 +622,13 @@ namespace MyHealthHistory
         /// </summary>
         private bool CanCommitAdd(out int systolic, out int diastolic, out int pulse, out int weight, out int glucose, out float tempC, out int spO2, out List<int> noteIndexes)
         {
-            itemAddDiastolic.Background = (Brush)brushWhite;
-            itemAddSystolic.Background = (Brush)brushWhite;
-            itemAddGlucose.Background = (Brush)brushWhite;
-            itemAddWeight.Background = (Brush)brushWhite;
-            itemAddPulse.Background = (Brush)brushWhite;
-            itemAddTempC.Background = (Brush)brushWhite;
-            itemAddSpO2.Background = (Brush)brushWhite;
+            itemAddDiastolic.Background = brushWhite;
+            itemAddSystolic.Background = brushWhite;
+            itemAddGlucose.Background = brushWhite;
+            itemAddWeight.Background = brushWhite;
+            itemAddPulse.Background = brushWhite;
+            itemAddTempC.Background = brushWhite;
+            itemAddSpO2.Background = brushWhite;
             noteIndexes = new List<int>();
             diastolic = -1;
             systolic = -1;
@@ -647,7 +647,7 @@ namespace MyHealthHistory
             // Blank means not measured, and the value stays -1.
             if (string.IsNullOrEmpty(itemAddSystolic.Text))
             {
-                itemAddSystolic.Background = (Brush)brushYellow;
+                itemAddSystolic.Background = brushYellow;
             }
             else
             {
@@ -657,7 +657,7 @@ namespace MyHealthHistory
                     // Same limits as the edit path: 10 to 250.
                     if (systolic < 10 || 250 < systolic)
                     {
-                        itemAddSystolic.Background = (Brush)brushTomato;
+                        itemAddSystolic.Background = brushTomato;
                         return false;
                     }
                     else
@@ -665,13 +665,13 @@ namespace MyHealthHistory
                 }
                 catch (Exception)
                 {
-                    itemAddSystolic.Background = (Brush)brushTomato;
+                    itemAddSystolic.Background = brushTomato;
                     return false;
                 }
             }
             if (string.IsNullOrEmpty(itemAddDiastolic.Text))
             {
-                itemAddDiastolic.Background = (Brush)brushYellow;
+                itemAddDiastolic.Background = brushYellow;
             }
             else
             {
@@ -680,7 +680,7 @@ namespace MyHealthHistory
                     diastolic = Convert.ToInt32(itemAddDiastolic.Text);
                     if (diastolic < 10 || 140 < diastolic)
                     {
-                        itemAddDiastolic.Background = (Brush)brushTomato;
+                        itemAddDiastolic.Background = brushTomato;
                         return false;
                     }
                     else
@@ -688,7 +688,7 @@ namespace MyHealthHistory
                 }
                 catch (Exception)
                 {
-                    itemAddDiastolic.Background = (Brush)brushTomato;
+                    itemAddDiastolic.Background = brushTomato;
                     return false;
                 }
             }
@@ -697,14 +697,14 @@ namespace MyHealthHistory
                 // Equal systolic and diastolic values pass here, unlike the edit path.
                 if (diastolic > systolic)
                 {
-                    itemAddDiastolic.Background = (Brush)brushTomato;
-                    itemAddSystolic.Background = (Brush)brushTomato;
+                    itemAddDiastolic.Background = brushTomato;
+                    itemAddSystolic.Background = brushTomato;
                     return false;
                 }
             }
             if (string.IsNullOrEmpty(itemAddPulse.Text))
             {
-                itemAddPulse.Background = (Brush)brushYellow;
+                itemAddPulse.Background = brushYellow;
             }
             else
             {
@@ -713,7 +713,7 @@ namespace MyHealthHistory
                     pulse = Convert.ToInt32(itemAddPulse.Text);
                     if (pulse < 30 || pulse > 200)
                     {
-                        itemAddPulse.Background = (Brush)brushTomato;
+                        itemAddPulse.Background = brushTomato;
                         return false;
                     }
                     else
@@ -721,13 +721,13 @@ namespace MyHealthHistory
                 }
                 catch (Exception)
                 {
-                    itemAddPulse.Background = (Brush)brushTomato;
+                    itemAddPulse.Background = brushTomato;
                     return false;
                 }
             }
             if (string.IsNullOrEmpty(itemAddWeight.Text))
             {
-                itemAddWeight.Background = (Brush)brushYellow;
+                itemAddWeight.Background = brushYellow;
             }
             else
             {
@@ -736,7 +736,7 @@ namespace MyHealthHistory
                     weight = Convert.ToInt32(itemAddWeight.Text);
                     if (weight < 10 || 400 < weight)
                     {
-                        itemAddWeight.Background = (Brush)brushTomato;
+                        itemAddWeight.Background = brushTomato;
                         return false;
                     }
                     else
@@ -744,13 +744,13 @@ namespace MyHealthHistory
                 }
                 catch (Exception)
                 {
-                    itemAddWeight.Background = (Brush)brushTomato;
+                    itemAddWeight.Background = brushTomato;
                     return false;
                 }
             }
             if (string.IsNullOrEmpty(itemAddGlucose.Text))
             {
-                itemAddGlucose.Background = (Brush)brushYellow;
+                itemAddGlucose.Background = brushYellow;
             }
             else
             {
@@ -759,7 +759,7 @@ namespace MyHealthHistory
                     glucose = Convert.ToInt32(itemAddGlucose.Text);
                     if (glucose < 10 || 600 < glucose)
                     {
-                        itemAddGlucose.Background = (Brush)brushTomato;
+                        itemAddGlucose.Background = brushTomato;
                         return false;
                     }
                     else
@@ -767,13 +767,13 @@ namespace MyHealthHistory
                 }
                 catch (Exception)
                 {
-                    itemAddGlucose.Background = (Brush)brushTomato;
+                    itemAddGlucose.Background = brushTomato;
                     return false;
                 }
             }
             if (string.IsNullOrEmpty(itemAddTempC.Text))
             {
-                itemAddTempC.Background = (Brush)brushYellow;
+                itemAddTempC.Background = brushYellow;
             }
             else
             {
@@ -782,7 +782,7 @@ namespace MyHealthHistory
                     tempC = (float)Convert.ToDouble(itemAddTempC.Text);
                     if (tempC < 30.0 || 40.0 < tempC)
                     {
-                        itemAddTempC.Background = (Brush)brushTomato;
+                        itemAddTempC.Background = brushTomato;
                         return false;
                     }
                     else
@@ -790,13 +790,13 @@ namespace MyHealthHistory
                 }
                 catch (Exception)
                 {
-                    itemAddTempC.Background = (Brush)brushTomato;
+                    itemAddTempC.Background = brushTomato;
                     return false;
                 }
             }
             if (string.IsNullOrEmpty(itemAddSpO2.Text))
             {
-                itemAddSpO2.Background = (Brush)brushYellow;
+                itemAddSpO2.Background = brushYellow;
             }
             else
             {
@@ -805,7 +805,7 @@ namespace MyHealthHistory
                     spO2 = Convert.ToInt32(itemAddSpO2.Text);
                     if (spO2 < 70 || 100 < spO2)
                     {
-                        itemAddSpO2.Background = (Brush)brushTomato;
+                        itemAddSpO2.Background = brushTomato;
                         return false;
                     }
                     else
@@ -813,7 +813,7 @@ namespace MyHealthHistory
                 }
                 catch (Exception)
                 {
-                    itemAddSpO2.Background = (Brush)brushTomato;
+                    itemAddSpO2.Background = brushTomato;
                     return false;
                 }
             }
