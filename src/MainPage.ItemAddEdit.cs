@@ -581,7 +581,7 @@ namespace MyHealthHistory
                 // Check for original record:
                 DateTimeOffset originalDateTime = item.DateTime;
 
-                if(CanCommitEdit(out DateTimeOffset dateTime, out int diastolic, out int systolic, out int pulse,
+                if(CanCommitEdit(out DateTimeOffset dateTime, out int systolic, out int diastolic, out int pulse,
                               out int weight, out int glucose, out float tempC, out int spO2, out List<int> noteIndexes))
                 {
                     if(spO2 < 0f && tempC < 0f && weight < 0 && pulse < 0 && systolic < 0 && diastolic < 0 && glucose < 0)
@@ -595,7 +595,7 @@ namespace MyHealthHistory
                                 "Do you really want to change the date?"))
                     {
                         item = new ClassHealthHistoryItem(dateTime,
-                                                          diastolic, systolic, pulse,
+                                                          systolic, diastolic, pulse,
                                                           weight, glucose, tempC, spO2,
                                                           noteIndexes);
                         try
