@@ -59,7 +59,7 @@ namespace MyHealthHistory
 
                 // The all-years branch ends with its own return; the code after it handles only
                 // the slider window of the current year's items.
-                if (((ToggleButton)xbDisplayAllYears).IsChecked == true)
+                if (xbDisplayAllYears.IsChecked == true)
                 { // Display the complete history
                     plotSlider.Visibility = Visibility.Collapsed;
                     // Seeded inverted so that the first valid reading sets both bounds.
@@ -387,7 +387,7 @@ namespace MyHealthHistory
                     // Flushes the data before the overlay lines are drawn on top of it.
                     cds.Flush();
 
-                    if (((ToggleButton)xbViewRunningAvg).IsChecked == true)
+                    if (xbViewRunningAvg.IsChecked == true)
                     {
                         val = 0;
                         first = true;
@@ -479,7 +479,7 @@ namespace MyHealthHistory
                             }
                         }
                     }
-                    if (((ToggleButton)xbViewAverage).IsChecked == true)
+                    if (xbViewAverage.IsChecked == true)
                     {
                         canvas.DrawAverage(cds, avg);
                     }
@@ -818,7 +818,7 @@ namespace MyHealthHistory
                     }
                     ++val;
                 }
-                if (((ToggleButton)xbViewRunningAvg).IsChecked == true)
+                if (xbViewRunningAvg.IsChecked == true)
                 {
                         // Same running-average window as the all-years branch, but its length
                         // comes from runningAvgLength. rAvg must be at least that long.
@@ -886,7 +886,7 @@ namespace MyHealthHistory
                             ++val;
                         }
                 }
-                if (((ToggleButton)xbViewAverage).IsChecked == true)
+                if (xbViewAverage.IsChecked == true)
                 {
                     canvas.DrawAverage(cds, avg2);
                 }

@@ -119,7 +119,7 @@ namespace MyHealthHistory
             recordsToView = -1;
             // The buffer holds 64 entries, matching runLength. The selectable running-average
             // lengths run from 5 to 32, so they fit inside it.
-            rAvg = new double[64];
+            rAvg = new double[runLength];
             folderID = "";
             TrackedMessages = new List<string>();
             redrawBusy = new object();
