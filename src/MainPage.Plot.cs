@@ -511,14 +511,12 @@ namespace MyHealthHistory
                     ix < recordsToView && ix < healthItems.Count; ++ix)
                 {
                     ClassHealthHistoryItem item =
-                        (ClassHealthHistoryItem)healthItems[ix + startIx];
+                        healthItems[ix + startIx];
                     items.Add(item);
                 }
-                // In this branch the two names are swapped: max holds the running minimum and min
-                // holds the running maximum. The comparisons and offsets below follow that swapped
-                // use.
-                max = float.MaxValue;
-                min = float.MinValue;
+                // Seeded inverted so that the first valid reading sets both bounds.
+                min = float.MaxValue;
+                max = float.MinValue;
                 float div2 = 0;
                 double avg2 = 0;
                 foreach (ClassHealthHistoryItem item in items)
@@ -583,13 +581,13 @@ namespace MyHealthHistory
                     {
                         continue;
                     }
-                    if (max > val)
-                    {
-                        max = val;
-                    }
-                    if (min < val)
+                    if (min > val)
                     {
                         min = val;
+                    }
+                    if (max < val)
+                    {
+                        max = val;
                     }
                     avg2 += val;
                     ++div2;
@@ -600,65 +598,64 @@ namespace MyHealthHistory
                     return;
                 }
                 avg2 /= div2;
-                // In swapped terms these set the lower bound to 35 and the upper bound to 40 for
-                // Temp-C, and 70 to 100 for SpO2%.
+                // The range is fixed at 35 to 40 for Temp-C and at 70 to 100 for SpO2%.
                 if (type == "Temp-C")
                 {
-                    max = 35F;
-                    min = 40F;
+                    min = 35F;
+                    max = 40F;
                 }
                 else if (type == "SpO2%")
                 {
-                    max = 70F;
-                    min = 100F;
+                    min = 70F;
+                    max = 100F;
                 }
                 else
                 {
-                    max -= 10F;
-                    min += 10F;
+                    min -= 10F;
+                    max += 10F;
                     // Like the all-years branch, this multiplies and divides floats and so does
                     // not round.
-                    max = 10F * (max / 10F);
                     min = 10F * (min / 10F);
+                    max = 10F * (max / 10F);
                 }
                 if (type == "Diastolic")
                 {
                     if (xbmDiastolic)
                     {
-                        min += tmDiastolic;
-                        max -= bmDiastolic;
+                        max += tmDiastolic;
+                        min -= bmDiastolic;
                     }
                 }
                 else if (type == "Systolic")
                 {
                     if (xbmSystolic)
                     {
-                        min += tmSystolic;
-                        max -= bmSystolic;
+                        max += tmSystolic;
+                        min -= bmSystolic;
                     }
                 }
                 else if (type == "Glucose")
                 {
                     if (xbmGlucose)
                     {
-                        min += tmGlucose;
-                        max -= bmGlucose;
+                        max += tmGlucose;
+                        min -= bmGlucose;
                     }
                 }
                 else if (type == "Weight")
                 {
                     if (xbmWeight)
                     {
-                        min += tmWeight;
-                        max -= bmWeight;
+                        max += tmWeight;
+                        min -= bmWeight;
                     }
                 }
                 else if (type == "Pulse")
                 {
                     if (xbmPulse)
                     {
-                        min += tmPulse;
-                        max -= bmPulse;
+                        max += tmPulse;
+                        min -= bmPulse;
                     }
                 }
                 else if (type == "Temp-C")
@@ -667,29 +664,28 @@ namespace MyHealthHistory
                     {
                         // The temperature margins are rounded outward, ceiling on top and floor on
                         // the bottom, so the range stays whole degrees.
-                        min += (float)Math.Ceiling(tmTempC);
-                        max -= (float)Math.Floor(bmTempC);
+                        max += (float)Math.Ceiling(tmTempC);
+                        min -= (float)Math.Floor(bmTempC);
                     }
                 }
                 else if (type == "SpO2%")
                 {
                     if (xbmSpO2)
                     {
-                        min += tmSpO2;
-                        max -= bmSpO2;
+                        max += tmSpO2;
+                        min -= bmSpO2;
                     }
                 }
-                // Clamps the lower bound, held in max, at zero.
-                if (max < 0)
+                // The lower bound is clamped at zero, so the plot never reaches below zero.
+                if (min < 0)
                 {
-                    max = 0;
+                    min = 0;
                 }
-                avg2 -= max;
+                avg2 -= min;
 
                 // The width is the number of items in the window plus 8 slots of slack.
                 float w2 = items.Count + 8;
-                // min - max is the height, because the names are swapped in this branch.
-                float h2 = (float)(min - max);
+                float h2 = (float)(max - min);
                 try
                 {
                     canvas.SetDataSize(w2, h2);
@@ -700,14 +696,14 @@ namespace MyHealthHistory
                     await Message(true, "Could not set the " + type + " data size", e.Message);
                 }
 
-                // Zone limits are shifted by the lower bound, which is held in max here.
+                // Zone limits are shifted by the lower bound.
                 if (type == "Diastolic")
                 {
                     if (szxDiastolic)
                     {
                         canvas.DrawSweetZone(cds,
-                            (float)(zminDiastolic - max),
-                            (float)(zmaxDiastolic - max));
+                            (float)(zminDiastolic - min),
+                            (float)(zmaxDiastolic - min));
                     }
                 }
                 else if (type == "Systolic")
@@ -715,8 +711,8 @@ namespace MyHealthHistory
                     if (szxSystolic)
                     {
                         canvas.DrawSweetZone(cds,
-                            (float)(zminSystolic - max),
-                            (float)(zmaxSystolic - max));
+                            (float)(zminSystolic - min),
+                            (float)(zmaxSystolic - min));
                     }
                 }
                 else if (type == "Glucose")
@@ -724,8 +720,8 @@ namespace MyHealthHistory
                     if (szxGlucose)
                     {
                         canvas.DrawSweetZone(cds,
-                            (float)(zminGlucose - max),
-                            (float)(zmaxGlucose- max));
+                            (float)(zminGlucose - min),
+                            (float)(zmaxGlucose- min));
                     }
                 }
                 else if (type == "Weight")
@@ -733,8 +729,8 @@ namespace MyHealthHistory
                     if (szxWeight)
                     {
                         canvas.DrawSweetZone(cds,
-                            (float)(zminWeight - max),
-                            (float)(zmaxWeight - max));
+                            (float)(zminWeight - min),
+                            (float)(zmaxWeight - min));
                     }
                 }
                 else if (type == "Pulse")
@@ -742,8 +738,8 @@ namespace MyHealthHistory
                     if (szxPulse)
                     {
                         canvas.DrawSweetZone(cds,
-                            (float)(zminPulse - max),
-                            (float)(zmaxPulse - max));
+                            (float)(zminPulse - min),
+                            (float)(zmaxPulse - min));
                     }
                 }
                 else if (type == "Temp-C")
@@ -751,8 +747,8 @@ namespace MyHealthHistory
                     if (szxTempC)
                     {
                         canvas.DrawSweetZone(cds,
-                            (float)(zminTempC - max),
-                            (float)(zmaxTempC - max));
+                            (float)(zminTempC - min),
+                            (float)(zmaxTempC - min));
                     }
                 }
                 else if (type == "SpO2%")
@@ -760,12 +756,12 @@ namespace MyHealthHistory
                     if (szxSpO2)
                     {
                         canvas.DrawSweetZone(cds,
-                            (float)(zminSpO2 - max),
-                            (float)(zmaxSpO2 - max));
+                            (float)(zminSpO2 - min),
+                            (float)(zmaxSpO2 - min));
                     }
                 }
                 // Passed as (lower, upper), matching the argument order of the all-years call.
-                canvas.DrawGrid(cds, max, min);
+                canvas.DrawGrid(cds, min, max);
                 canvas.DrawTitle(cds);
 
                 val = 0;
@@ -812,7 +808,7 @@ namespace MyHealthHistory
                         || (type == "SpO2%"
                         && ((histVal = item.SpO2) > -1)))
                     {
-                        histVal -= max;
+                        histVal -= min;
                         canvas.DrawData(cds, first, val, histVal);
                         first = false;
                     }
@@ -851,7 +847,7 @@ namespace MyHealthHistory
                                 || (type == "SpO2%"
                                 && ((histVal = item.SpO2) > -1)))
                             {
-                                histVal -= max;
+                                histVal -= min;
                                 double raVal = 0;
                                 if (histVal < 0)
                                 {
