@@ -231,8 +231,8 @@ namespace MyHealthHistory
                     {
                         if (xbmTempC)
                         {
-                            max += (float)tmTempC;
-                            min -= (float)bmTempC;
+                            max += tmTempC;
+                            min -= bmTempC;
                         }
                     }
                     else if (type == "SpO2%")
@@ -256,7 +256,7 @@ namespace MyHealthHistory
                     // The width is one slot per record plus 8 slots of slack, and x advances once
                     // per item, so allRecords has to cover every item in every year.
                     float w = allRecords + 8;
-                    float h = (float)(max - min);
+                    float h = max - min;
                     try
                     {
                         // A failure to size the canvas is reported, but drawing still goes on with
@@ -275,8 +275,8 @@ namespace MyHealthHistory
                         if (szxDiastolic)
                         {
                             canvas.DrawSweetZone(cds,
-                                (float)(zminDiastolic - min),
-                                (float)(zmaxDiastolic - min));
+                                zminDiastolic - min,
+                                zmaxDiastolic - min);
                         }
                     }
                     else if (type == "Systolic")
@@ -284,8 +284,8 @@ namespace MyHealthHistory
                         if (szxSystolic)
                         {
                             canvas.DrawSweetZone(cds,
-                                (float)(zminSystolic - min),
-                                (float)(zmaxSystolic - min));
+                                zminSystolic - min,
+                                zmaxSystolic - min);
                         }
                     }
                     else if (type == "Glucose")
@@ -293,8 +293,8 @@ namespace MyHealthHistory
                         if (szxGlucose)
                         {
                             canvas.DrawSweetZone(cds,
-                                (float)(zminGlucose - min),
-                                (float)(zmaxGlucose - min));
+                                zminGlucose - min,
+                                zmaxGlucose - min);
                         }
                     }
                     else if (type == "Weight")
@@ -302,8 +302,8 @@ namespace MyHealthHistory
                         if (szxWeight)
                         {
                             canvas.DrawSweetZone(cds,
-                                (float)(zminWeight - min),
-                                (float)(zmaxWeight - min));
+                                zminWeight - min,
+                                zmaxWeight - min);
                         }
                     }
                     else if (type == "Pulse")
@@ -311,8 +311,8 @@ namespace MyHealthHistory
                         if (szxPulse)
                         {
                             canvas.DrawSweetZone(cds,
-                                (float)(zminPulse - min),
-                                (float)(zmaxPulse - min));
+                                zminPulse - min,
+                                zmaxPulse - min);
                         }
                     }
                     else if (type == "Temp-C")
@@ -320,8 +320,8 @@ namespace MyHealthHistory
                         if (szxTempC)
                         {
                             canvas.DrawSweetZone(cds,
-                                (float)(zminTempC - min),
-                                (float)(zmaxTempC - min));
+                                zminTempC - min,
+                                zmaxTempC - min);
                         }
                     }
                     else if (type == "SpO2%")
@@ -329,8 +329,8 @@ namespace MyHealthHistory
                         if (szxSpO2)
                         {
                             canvas.DrawSweetZone(cds,
-                                (float)(zminSpO2 - min),
-                                (float)(zmaxSpO2 - min));
+                                zminSpO2 - min,
+                                zmaxSpO2 - min);
                         }
                     }
                     // The grid gets the real min and max so its labels show raw values, while the
@@ -685,7 +685,7 @@ namespace MyHealthHistory
 
                 // The width is the number of items in the window plus 8 slots of slack.
                 float w2 = items.Count + 8;
-                float h2 = (float)(max - min);
+                float h2 = max - min;
                 try
                 {
                     canvas.SetDataSize(w2, h2);
@@ -702,8 +702,8 @@ namespace MyHealthHistory
                     if (szxDiastolic)
                     {
                         canvas.DrawSweetZone(cds,
-                            (float)(zminDiastolic - min),
-                            (float)(zmaxDiastolic - min));
+                            zminDiastolic - min,
+                            zmaxDiastolic - min);
                     }
                 }
                 else if (type == "Systolic")
@@ -711,8 +711,8 @@ namespace MyHealthHistory
                     if (szxSystolic)
                     {
                         canvas.DrawSweetZone(cds,
-                            (float)(zminSystolic - min),
-                            (float)(zmaxSystolic - min));
+                            zminSystolic - min,
+                            zmaxSystolic - min);
                     }
                 }
                 else if (type == "Glucose")
@@ -720,8 +720,8 @@ namespace MyHealthHistory
                     if (szxGlucose)
                     {
                         canvas.DrawSweetZone(cds,
-                            (float)(zminGlucose - min),
-                            (float)(zmaxGlucose- min));
+                            zminGlucose - min,
+                            zmaxGlucose- min);
                     }
                 }
                 else if (type == "Weight")
@@ -729,8 +729,8 @@ namespace MyHealthHistory
                     if (szxWeight)
                     {
                         canvas.DrawSweetZone(cds,
-                            (float)(zminWeight - min),
-                            (float)(zmaxWeight - min));
+                            zminWeight - min,
+                            zmaxWeight - min);
                     }
                 }
                 else if (type == "Pulse")
@@ -738,8 +738,8 @@ namespace MyHealthHistory
                     if (szxPulse)
                     {
                         canvas.DrawSweetZone(cds,
-                            (float)(zminPulse - min),
-                            (float)(zmaxPulse - min));
+                            zminPulse - min,
+                            zmaxPulse - min);
                     }
                 }
                 else if (type == "Temp-C")
@@ -747,8 +747,8 @@ namespace MyHealthHistory
                     if (szxTempC)
                     {
                         canvas.DrawSweetZone(cds,
-                            (float)(zminTempC - min),
-                            (float)(zmaxTempC - min));
+                            zminTempC - min,
+                            zmaxTempC - min);
                     }
                 }
                 else if (type == "SpO2%")
@@ -756,8 +756,8 @@ namespace MyHealthHistory
                     if (szxSpO2)
                     {
                         canvas.DrawSweetZone(cds,
-                            (float)(zminSpO2 - min),
-                            (float)(zmaxSpO2 - min));
+                            zminSpO2 - min,
+                            zmaxSpO2 - min);
                     }
                 }
                 // Passed as (lower, upper), matching the argument order of the all-years call.
