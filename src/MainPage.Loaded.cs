@@ -70,13 +70,8 @@
                   // Restore a previously saved size.
                   if (settings.Values["dataDotSize"] == null)
                   {
-                      // SelectedItem is typed object. The chained assignment routes the value
-                      // through an object local so the whole expression can be cast back to int
-                      // and stored in one statement.
-                      object i;   // Required for the next line.
-
                       // On first run, size 1 is selected and the same value is saved to settings.
-                      settings.Values["dataDotSize"] = (int)(dataDotSize.SelectedItem = i = 1);
+                      settings.Values["dataDotSize"] = dataDotSize.SelectedItem = 1;
                   }
                   else
                   {
@@ -84,7 +79,7 @@
                       // the cast throws and both the setting and the selection fall back to 1.
                       try
                       {
-                          dataDotSize.SelectedItem = (int)settings.Values["dataDotSize"]; ;
+                          dataDotSize.SelectedItem = (int)settings.Values["dataDotSize"];
                       }
                       catch (Exception) // Just in case the save value was corrupted.
                       {
