@@ -156,7 +156,7 @@ namespace MyHealthHistory {
         }
         // Small ranges fall back to steps of 1 or 2 so there are still several grid lines.
         if (nh == 1) {
-          nh = (int)(maxy - miny); gap = (float)((float)canvasH / (maxy - miny)); dv = 1;
+          nh = (int)(maxy - miny); gap = (float)(canvasH / (maxy - miny)); dv = 1;
         } else if (nh < 5) {
           nh = (int)((maxy - miny) / 2); gap = (float)(canvasH * 2 / (maxy - miny)); dv = 2;
         }

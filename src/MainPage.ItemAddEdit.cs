@@ -29,7 +29,7 @@ using Windows.UI.Xaml.Media;
 
 namespace MyHealthHistory
 {
-    public sealed partial class MainPage : Windows.UI.Xaml.Controls.Page
+    public sealed partial class MainPage : Page
     {
         /*   csv view RADIO BUTTON EVENT HANDLERS   */
 
