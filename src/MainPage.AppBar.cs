@@ -454,49 +454,49 @@ namespace MyHealthHistory
             // The sweet-zone flag is stored separately for each plot and applies to whichever plot
             // is selected. If the selected canvas matches none of these, nothing is saved or
             // redrawn.
-            bool flag = xbSweetZone.IsChecked.Value;
+            bool isChecked = xbSweetZone.IsChecked.Value;
             try
                 {
                 if(selectedCanvasControl == plotTempC)
                     {
                     // The field and the saved setting get the same value in one statement.
-                    settings.Values["szxTempC"]         = szxTempC = flag;
+                    settings.Values["szxTempC"]         = szxTempC = isChecked;
                     RedrawDistribution();
                     RedrawPlot();
                     }
                 else if(selectedCanvasControl == plotSpO2)
                     {
-                    settings.Values["szxSpO2"]       = szxSpO2 = flag;
+                    settings.Values["szxSpO2"]       = szxSpO2 = isChecked;
                     RedrawDistribution();
                     RedrawPlot();
                     }
                 else if(selectedCanvasControl == plotPulse)
                     {
-                    settings.Values["szxPulse"]      = szxPulse = flag;
+                    settings.Values["szxPulse"]      = szxPulse = isChecked;
                     RedrawDistribution();
                     RedrawPlot();
                     }
                 else if(selectedCanvasControl == plotWeight)
                     {
-                    settings.Values["szxWeight"]     = szxWeight = flag;
+                    settings.Values["szxWeight"]     = szxWeight = isChecked;
                     RedrawDistribution();
                     RedrawPlot();
                     }
                 else if(selectedCanvasControl == plotGlucose)
                     {
-                    settings.Values["szxGlucose"]    = szxGlucose = flag;
+                    settings.Values["szxGlucose"]    = szxGlucose = isChecked;
                     RedrawDistribution();
                     RedrawPlot();
                     }
                 if(selectedCanvasControl == plotSystolic)
                     {
-                    settings.Values["szxSystolic"]   = szxSystolic = flag;
+                    settings.Values["szxSystolic"]   = szxSystolic = isChecked;
                     RedrawDistribution();
                     RedrawPlot();
                     }
                 if(selectedCanvasControl == plotDiastolic)
                     {
-                    settings.Values["szxDiastolic"]  = szxDiastolic = flag;
+                    settings.Values["szxDiastolic"]  = szxDiastolic = isChecked;
                     RedrawDistribution();
                     RedrawPlot();
                     }
@@ -513,48 +513,48 @@ namespace MyHealthHistory
             {
             // Margins exist for every plot: pulse, weight, glucose, systolic, diastolic, Temp-C and
             // SpO2.
-            bool flag = xbPlotMargins.IsChecked.Value;
+            bool isChecked = xbPlotMargins.IsChecked.Value;
             try
                 {
                 if(selectedCanvasControl == plotPulse)
                     {
-                    settings.Values["xbmPulse"]      = xbmPulse = flag;
+                    settings.Values["xbmPulse"]      = xbmPulse = isChecked;
                     RedrawDistribution();
                     RedrawPlot();
                     }
                 else if(selectedCanvasControl == plotWeight)
                     {
-                    settings.Values["xbmWeight"]     = xbmWeight = flag;
+                    settings.Values["xbmWeight"]     = xbmWeight = isChecked;
                     RedrawDistribution();
                     RedrawPlot();
                     }
                 else if(selectedCanvasControl == plotGlucose)
                     {
-                    settings.Values["xbmGlucose"]    = xbmGlucose = flag;
+                    settings.Values["xbmGlucose"]    = xbmGlucose = isChecked;
                     RedrawDistribution();
                     RedrawPlot();
                     }
                 if(selectedCanvasControl == plotSystolic)
                     {
-                    settings.Values["xbmSystolic"]   = xbmSystolic = flag;
+                    settings.Values["xbmSystolic"]   = xbmSystolic = isChecked;
                     RedrawDistribution();
                     RedrawPlot();
                     }
                 if(selectedCanvasControl == plotDiastolic)
                     {
-                    settings.Values["xbmDiastolic"]  = xbmDiastolic = flag;
+                    settings.Values["xbmDiastolic"]  = xbmDiastolic = isChecked;
                     RedrawDistribution();
                     RedrawPlot();
                     }
                 if(selectedCanvasControl == plotTempC)
                     {
-                    settings.Values["xbmTempC"]      = xbmTempC = flag;
+                    settings.Values["xbmTempC"]      = xbmTempC = isChecked;
                     RedrawDistribution();
                     RedrawPlot();
                     }
                 if(selectedCanvasControl == plotSpO2)
                     {
-                    settings.Values["xbmSpO2"]       = xbmSpO2 = flag;
+                    settings.Values["xbmSpO2"]       = xbmSpO2 = isChecked;
                     RedrawDistribution();
                     RedrawPlot();
                     }
